@@ -56,7 +56,7 @@ namespace MagSiteLib {
 			try {
 				using(Stream stream = SafeFileStream.CreateFileStream(
 															 categoryFileName, 
-															 FileMode.OpenOrCreate, 
+															 FileMode.Open, 
 															 FileAccess.Read, 
 															 FileShare.Read)){
 					document.Load(stream);

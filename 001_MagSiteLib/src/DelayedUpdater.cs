@@ -378,7 +378,7 @@ namespace MagSiteLib
                                 def.AdminstratorMailAddress,
                                 def.Title + " 例外情報",
                                 mailContents.ToString(),
-                                def.SmtpServerHostName);
+                                def.SmtpServerHostName, new string[0]);
 
                             lastReportedExceptionString = ex.ToString();
                             lastReportedExceptionCount = 0;
@@ -474,7 +474,7 @@ namespace MagSiteLib
                         def.AdminstratorMailAddress,
                         def.Title + " 遅延書き込み再起動報告",
                         text.ToString(),
-                        def.SmtpServerHostName);
+                        def.SmtpServerHostName, new string[0]);
                 }
                 finally
                 {

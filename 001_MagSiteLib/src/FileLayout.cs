@@ -160,6 +160,11 @@ namespace MagSiteLib
                 // never looked for.
                 return;
             }
+            // Outside a web application the path is null instead: the defaults stay in the same way.
+            if (documentRootDirectory == null)
+            {
+                return;
+            }
 
             // The first candidate is customize.xml directly in the application root.
             string customizeFileName = System.IO.Path.Combine(documentRootDirectory, "customize.xml");

@@ -609,12 +609,12 @@ namespace MagSiteLib
 		{
 			ArrayList itemIDs=new ArrayList();
 			Item currentItem=(Item)ItemListManager.ContentList.GetItem(URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList));
-			string[]	categoryNames=currentItem.GetCategoryNames();
+			IList	categoryNames=currentItem.GetCategoryNames();
 
 			foreach(string catName in categoryNames)
 			{
 				Category category=CategoryManager.OnlyOneCache.GetCategory(catName);
-				string[] categoryItemIDs=category.GetCategoryItems();
+				IList categoryItemIDs=category.GetCategoryItems();
 
 				foreach(string catItemID in categoryItemIDs)
 				{

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using NestedHtmlWriter;
-using ItemListManager;
 using AWebProcedureFramework;
 
 namespace MagSiteLib
@@ -16,12 +15,12 @@ namespace MagSiteLib
 			FullKeyword keyword ) : base(
 			writer ,
 			name ,
-			ContentList.IsKeyword( keyword ) ?
+			ItemListManager.ContentList.IsKeyword( keyword ) ?
 			SectionDefManager.GetSectionDef(keyword).StyleSheetURI :
 			"default.css" ,
 			"text/css" ,
 			"ja-JP" ,
-			NhDocumentType.XhtmlTransitional)
+			NhDocumentType.XHtml10Transitional)
 		{}
 	}
 }

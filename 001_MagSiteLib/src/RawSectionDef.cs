@@ -189,7 +189,7 @@ namespace MagSiteLib {
 				// FileNotFoundException is caught, so other I/O or parse errors reach the caller.
 				using(Stream fileStream = SafeFileStream.CreateFileStream(
 																defFileName,
-																FileMode.OpenOrCreate,
+																FileMode.Open,
 																FileAccess.Read,
 																FileShare.Read)){
 					XmlParserContext context = new XmlParserContext(null,null,null,XmlSpace.None);
