@@ -39,18 +39,6 @@ namespace MagSite
 		protected System.Web.UI.WebControls.Label LabelAlterTitlePictureURI;
 		protected System.Web.UI.WebControls.TextBox TextBoxStyleSheetURI;
 		protected System.Web.UI.WebControls.Label LabelAlterStyleSheetURI;
-		protected System.Web.UI.WebControls.TextBox TextboxHeadText;
-		protected System.Web.UI.WebControls.TextBox TextboxFootText;
-		protected System.Web.UI.WebControls.TextBox TextboxSystemMessageTitle;
-		protected System.Web.UI.WebControls.TextBox TextboxNewContentsTitle;
-		protected System.Web.UI.WebControls.TextBox TextboxTopContentsTitle;
-		protected System.Web.UI.WebControls.TextBox TextboxTopKeywordsTitle;
-		protected System.Web.UI.WebControls.TextBox TextboxChildKeywordsTitle;
-		protected System.Web.UI.WebControls.TextBox TextboxContentsListTitle;
-		protected System.Web.UI.WebControls.TextBox TextboxLinkTitle;
-		protected System.Web.UI.WebControls.TextBox TextboxAdminstratorMailAddress;
-		protected System.Web.UI.WebControls.TextBox TextboxTitlePictureURI;
-		protected System.Web.UI.WebControls.TextBox TextboxStyleSheetURI;
 		protected System.Web.UI.WebControls.Label LabelAlterTitle;
 		protected System.Web.UI.WebControls.Label LabelAlterAdminstratorName;
 		protected System.Web.UI.WebControls.Label LabelAlterSmtpServerHostName;
@@ -134,11 +122,11 @@ namespace MagSite
 			TextBoxTitle.Text = raw_section.Title;
 			LabelAlterTitle.Text = createAlterText(parent_section.Title);
 
-			CheckBoxHeaderTextType.Checked = (raw_section.HeadTextType == EBodyType.HtmlText);
+			CheckBoxHeaderTextType.Checked = (raw_section.HeadTextType == EBodyType.XhtmlByText);
 			TextBoxHeadText.Text = raw_section.HeadText;
 			LabelAlterHeadText.Text = createAlterMultiLineText(parent_section.HeadText);
 
-			CheckboxFootTextType.Checked = (raw_section.FootTextType == EBodyType.HtmlText);
+			CheckboxFootTextType.Checked = (raw_section.FootTextType == EBodyType.XhtmlByText);
 			TextBoxFootText.Text = raw_section.FootText;
 			LabelAlterFootText.Text = createAlterText(parent_section.FootText);
 
@@ -212,9 +200,9 @@ namespace MagSite
 			FullKeyword keyword = URIQueryParser.ParseKeyword(Request.Params);
 			RawSectionDef raw_section = SectionDefManager.GetSectionDef(keyword).GetRawSectionDef();
 			raw_section.Title = TextBoxTitle.Text;
-			raw_section.HeadTextType = (CheckBoxHeaderTextType.Checked ? EBodyType.HtmlText : EBodyType.PlainText);
+			raw_section.HeadTextType = (CheckBoxHeaderTextType.Checked ? EBodyType.XhtmlByText : EBodyType.PlaneText);
 			raw_section.HeadText = TextBoxHeadText.Text;
-			raw_section.FootTextType = (CheckboxFootTextType.Checked ? EBodyType.HtmlText : EBodyType.PlainText);
+			raw_section.FootTextType = (CheckboxFootTextType.Checked ? EBodyType.XhtmlByText : EBodyType.PlaneText);
 			raw_section.FootText = TextBoxFootText.Text;
 			raw_section.SystemMessageTitle = TextBoxSystemMessageTitle.Text;
 			raw_section.NewContentsTitle = TextBoxNewContentsTitle.Text;

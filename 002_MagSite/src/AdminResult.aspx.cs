@@ -119,11 +119,11 @@ namespace MagSite {
 		}
 
 		private void Page_Load(object sender, System.EventArgs e) {
-			FullKeyword keyword = URIQueryParser.ParseKeyword(Request);
+			FullKeyword keyword = URIQueryParser.ParseKeyword(Request.Params);
 
 			// An empty function name just shows the "msg" report; unknown names get an error page
 			// and change nothing.
-			switch (URIQueryParser.ParseFn(Request)) {
+			switch (URIQueryParser.ParseFn(Request.Params)) {
 				// キーワード新規作成
 				case "addkw":
 					addKeyword(keyword);

@@ -158,7 +158,7 @@ namespace MagSite {
 			case "PlaneText":
 				return EBodyType.PlaneText;
 			case "XHTML":
-				return EBodyType.XHTML;
+				return EBodyType.XhtmlFragment;
 			case "MagML":
 				return EBodyType.MagML;
 			default:
@@ -278,7 +278,7 @@ namespace MagSite {
 			}
 
 			// <div>〜</div>で囲って、トップレベル要素がひとつだけになるようにして、XML DOMで妥当性検査。
-			if (getBodyType() == EBodyType.XHTML) {
+			if (getBodyType() == EBodyType.XhtmlFragment) {
 				try {
 					if (!this.TextBoxBody.Text.Trim().StartsWith("<div>"))            this.TextBoxBody.Text  = "<div>"       + this.TextBoxBody.Text;
 					if (!this.TextBoxBody.Text.Trim().EndsWith  ("</div>"))           this.TextBoxBody.Text +=                    "</div>";
@@ -305,12 +305,12 @@ namespace MagSite {
 					MagML parser = new MagML();
 					parser.Compile(body, files, false, true);
 					body = parser.RenderedBody;
-					bodyType = EBodyType.XHTML;
+					bodyType = EBodyType.XhtmlFragment;
 					result = !parser.EncountedError;
 					if (parser.EncountedError) setErrorMessage("MagMLの記述エラーが検出されました。このコンテンツを書き込むことはできません。");
 				}
 
-                this.LabelPreview.Text += WriteLib.BuildPreviewXhtmlFragment(this.handlingItemID, this.TextBoxTitle.Text, getDateTime(), this.keyword, body, draftItem.AttachedFiles, draftItem.PeruAsin, bodyType==EBodyType.XHTML);
+                this.LabelPreview.Text += WriteLib.BuildPreviewXhtmlFragment(this.handlingItemID, this.TextBoxTitle.Text, getDateTime(), this.keyword, body, draftItem.AttachedFiles, draftItem.PeruAsin, bodyType==EBodyType.XhtmlFragment);
 			} catch (FormatException e) {
 				setErrorMessage(e.Message);
 				return false;
@@ -423,8 +423,7 @@ namespace MagSite {
 
 				switch (item.BodyType) {
 				case EBodyType.PlaneText:	this.DropDownListBodyType.SelectedValue = "PlaneText";	break;
-				case EBodyType.XHTML:		this.DropDownListBodyType.SelectedValue = "XHTML";	break;
-				case EBodyType.Nothing:		this.DropDownListBodyType.SelectedValue = "XHTML";	break;
+				case EBodyType.XhtmlFragment:		this.DropDownListBodyType.SelectedValue = "XHTML";	break;
 				case EBodyType.MagML:		this.DropDownListBodyType.SelectedValue = "MagML";	break;
 				}
 				TextBox[] perutexts = peruAsins();

@@ -83,7 +83,7 @@ namespace MagSite
 			message.Append( "\r\n" );
 				
 			// 送信
-			MailSender.Send(section.AdminstratorMailAddress, section.AdminstratorMailAddress, (section.Title + " トラックバック受信レポート"), message.ToString(), section.SmtpServerHostName);
+			MailSender.Send(section.AdminstratorMailAddress, section.AdminstratorMailAddress, (section.Title + " トラックバック受信レポート"), message.ToString(), section.SmtpServerHostName, new string[0]);
 		}
 
 		// エラーメッセージを返す

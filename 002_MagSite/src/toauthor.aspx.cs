@@ -129,7 +129,7 @@ namespace MagSite
 			message.Append( "\r\n" );
 			
 			// 送信
-			MailSender.Send(section.AdminstratorMailAddress, section.AdminstratorMailAddress, ("著者向け、" + section.Title + "メッセージ送信通知"), message.ToString(), section.SmtpServerHostName);
+			MailSender.Send(section.AdminstratorMailAddress, section.AdminstratorMailAddress, ("著者向け、" + section.Title + "メッセージ送信通知"), message.ToString(), section.SmtpServerHostName, new string[0]);
 		}
 
 		private void ButtonSend_Click(object sender, System.EventArgs e)
