@@ -7,7 +7,12 @@ namespace MagSite.Tests
 	{
 		public static string Use()
 		{
-			string dir = TestFolder.Create();
+			return Use(TestFolder.Create());
+		}
+
+		/// <summary>Points MagSiteLib at the given data folder, such as a started site's.</summary>
+		public static string Use(string dir)
+		{
 			FileLayout.SetDataDirectory(dir);
 			DelayedUpdater.SetTestingMode();
 			ShortKeywordFinder.Reset();

@@ -61,6 +61,29 @@ namespace MagSite.Tests
 			}
 		}
 
+		public string Data
+		{
+			get { return Path.Combine(Run, "data"); }
+		}
+
+		/// <summary>Makes the site start its application again, so that it reads the data folder anew.</summary>
+		public void Restart()
+		{
+			File.SetLastWriteTime(Path.Combine(Run, "site", "web.config"), DateTime.Now);
+		}
+
+		/// <summary>Requests the page until it contains the text, for pages that change after a restart.</summary>
+		public SiteClient.Page WaitFor(SiteClient client, string path, string text)
+		{
+			for (int i = 0; ; i++)
+			{
+				SiteClient.Page page = client.Get(path);
+				if (page.Body.Contains(text) || i > 60)
+					return page;
+				Thread.Sleep(1000);
+			}
+		}
+
 		public string Url(string path)
 		{
 			return "http://127.0.0.1:" + Port + "/" + path;
