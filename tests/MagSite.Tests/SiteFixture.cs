@@ -17,6 +17,8 @@ namespace MagSite.Tests
 		public readonly string Root;
 		public readonly string Run;
 		public readonly int Port;
+		/// <summary>The loopback address of the site's local SMTP receiver (port 25); name it as a keyword's SMTP host.</summary>
+		public readonly string SmtpHost;
 		private readonly Process process;
 
 		public SiteFixture()
@@ -35,12 +37,14 @@ namespace MagSite.Tests
 				"<externalDocumentRootDirectory>" + Path.Combine(Run, "ext") + "</externalDocumentRootDirectory>" +
 				"<externalDocumentRootURLHeader>/ext/</externalDocumentRootURLHeader></customize>");
 			Port = freePorts();
+			SmtpHost = "127.0." + (Port / 256 % 256) + "." + (Port % 256);
 
 			ProcessStartInfo start = new ProcessStartInfo("bash", Path.Combine(Root, "start-site"));
 			start.UseShellExecute = false;
 			start.EnvironmentVariables["MAGSITE_PORT"] = Port.ToString();
 			start.EnvironmentVariables["MAGSITE_RUN"] = Run;
 			start.EnvironmentVariables["MAGSITE_SITE"] = site;
+			start.EnvironmentVariables["MAGSITE_SMTP_HOST"] = SmtpHost;
 			start.EnvironmentVariables["MAGSITE_NO_SETUP"] = "1";
 			process = Process.Start(start);
 
@@ -82,6 +86,15 @@ namespace MagSite.Tests
 					return page;
 				Thread.Sleep(1000);
 			}
+		}
+
+		/// <summary>The mails the local SMTP receiver has taken, oldest first.</summary>
+		public string[] Mails()
+		{
+			string folder = Path.Combine(Run, "mail");
+			string[] files = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
+			Array.Sort(files);
+			return Array.ConvertAll(files, File.ReadAllText);
 		}
 
 		public string Url(string path)
