@@ -75,12 +75,28 @@ namespace MagSite.Tests
 			return send(path, contentType, body);
 		}
 
-		/// <summary>The hidden fields of the page's form with the given fields added.</summary>
+		private static string attribute(string tag, string name)
+		{
+			Match match = Regex.Match(tag, " " + name + "=\"([^\"]*)\"");
+			return match.Success ? HttpUtility.HtmlDecode(match.Groups[1].Value) : null;
+		}
+
+		/// <summary>What a browser posts for the page's form: its hidden and text fields, text areas and
+		/// selected options (disabled ones left out), with the given fields added.</summary>
 		public static Dictionary<string, string> FormFields(Page page, params string[] namesAndValues)
 		{
 			Dictionary<string, string> fields = new Dictionary<string, string>();
-			foreach (Match match in Regex.Matches(page.Body, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-				fields[match.Groups[1].Value] = HttpUtility.HtmlDecode(match.Groups[2].Value);
+			foreach (Match input in Regex.Matches(page.Body, "<input type=\"(?:hidden|text|password)\"[^>]*>"))
+				if (attribute(input.Value, "disabled") == null && attribute(input.Value, "name") != null)
+					fields[attribute(input.Value, "name")] = attribute(input.Value, "value") ?? "";
+			foreach (Match area in Regex.Matches(page.Body, "<textarea[^>]* name=\"([^\"]+)\"[^>]*>\r?\n?(.*?)</textarea>", RegexOptions.Singleline))
+				fields[area.Groups[1].Value] = HttpUtility.HtmlDecode(area.Groups[2].Value);
+			foreach (Match select in Regex.Matches(page.Body, "<select name=\"([^\"]+)\".*?</select>", RegexOptions.Singleline))
+			{
+				Match selected = Regex.Match(select.Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
+				if (selected.Success)
+					fields[select.Groups[1].Value] = HttpUtility.HtmlDecode(selected.Groups[1].Value);
+			}
 			for (int i = 0; i < namesAndValues.Length; i += 2)
 				fields[namesAndValues[i]] = namesAndValues[i + 1];
 			return fields;
@@ -93,6 +109,20 @@ namespace MagSite.Tests
 			foreach (KeyValuePair<string, string> field in FormFields(page, namesAndValues))
 				body.Append(HttpUtility.UrlEncode(field.Key) + "=" + HttpUtility.UrlEncode(field.Value) + "&");
 			return Post(page.Url, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(body.ToString()));
+		}
+
+		/// <summary>Posts the page's form back as multipart/form-data, with a file in the given file field.</summary>
+		public Page SubmitFile(Page page, string fileField, string fileName, byte[] content, params string[] namesAndValues)
+		{
+			string boundary = "----" + Guid.NewGuid().ToString("N");
+			MemoryStream body = new MemoryStream();
+			Action<string> write = delegate(string text) { byte[] bytes = Encoding.UTF8.GetBytes(text); body.Write(bytes, 0, bytes.Length); };
+			foreach (KeyValuePair<string, string> field in FormFields(page, namesAndValues))
+				write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + field.Key + "\"\r\n\r\n" + field.Value + "\r\n");
+			write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"" + fileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+			body.Write(content, 0, content.Length);
+			write("\r\n--" + boundary + "--\r\n");
+			return Post(page.Url, "multipart/form-data; boundary=" + boundary, body.ToArray());
 		}
 
 		public Page SignIn(string id, string password)
