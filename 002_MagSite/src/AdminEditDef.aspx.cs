@@ -199,6 +199,11 @@ namespace MagSite
 		{
 			FullKeyword keyword = URIQueryParser.ParseKeyword(Request.Params);
 			RawSectionDef raw_section = SectionDefManager.GetSectionDef(keyword).GetRawSectionDef();
+			if (raw_section.ShortKeyword != TextBoxShortKeyword.Text && TextBoxShortKeyword.Text != "" && ShortKeywordFinder.IsShortKeyword(TextBoxShortKeyword.Text))
+			{
+				RedirectResult("短い名前 [" + TextBoxShortKeyword.Text + "] " + "は既に使用されています。Webブラウザの「戻る」ボタンで戻って変更して下さい。", keyword);
+				return;
+			}
 			raw_section.Title = TextBoxTitle.Text;
 			raw_section.HeadTextType = (CheckBoxHeaderTextType.Checked ? EBodyType.XhtmlByText : EBodyType.PlaneText);
 			raw_section.HeadText = TextBoxHeadText.Text;
@@ -221,11 +226,6 @@ namespace MagSite
 			raw_section.GoogleAdSenseID = TextBoxGoogleAdSenseID.Text;
 			raw_section.GamerTag = TextBoxGamerTag.Text;
 
-			if (raw_section.ShortKeyword != TextBoxShortKeyword.Text && TextBoxShortKeyword.Text != "" && ShortKeywordFinder.IsShortKeyword(TextBoxShortKeyword.Text))
-			{
-				RedirectResult("短い名前 [" + TextBoxShortKeyword.Text + "] " + "は既に使用されています。Webブラウザの「戻る」ボタンで戻って変更して下さい。", keyword);
-				return;
-			}
 			raw_section.ShortKeyword = TextBoxShortKeyword.Text;
 			
 			raw_section.Update();
