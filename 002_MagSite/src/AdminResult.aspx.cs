@@ -39,9 +39,9 @@ namespace MagSite {
 			newKeyword[keyword.Keywords.Length] = Request["new"].Trim();
 			FullKeyword fullKeyword = new FullKeyword(newKeyword);
 			String newShortKeyword = Request["sk"].Trim();
-			// The section definition is fetched for the new path, and the short name only persists
+			// The keyword is added with its section definition, and the short name only persists
 			// once Update is called.
-			SectionDef newSectionDef = SectionDefManager.GetSectionDef(fullKeyword);
+			SectionDef newSectionDef = SectionDefManager.AddKeyword(fullKeyword);
 			newSectionDef.GetRawSectionDef().ShortKeyword = newShortKeyword;
 			newSectionDef.Update();
 			// レポート作成
