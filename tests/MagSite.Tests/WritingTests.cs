@@ -12,8 +12,8 @@ namespace MagSite.Tests
 	[Collection("site")]
 	public class WritingTests
 	{
-		private const string published = "20050401100000";
-		private const string deleted = "20050402100000";
+		private const string published = "20070401100000";
+		private const string deleted = "20070402100000";
 		private static bool seeded;
 		private readonly SiteFixture site;
 		private readonly SiteClient client;
@@ -47,7 +47,7 @@ namespace MagSite.Tests
 				Directory.CreateDirectory(attached);
 				File.WriteAllText(Path.Combine(attached, "doc.txt"), "document");
 			}
-			new TrackBackRecord(new ItemID(deleted), "ping", "excerpt", "http://example.com/", "blog", IPAddress.Loopback, new DateTime(2005, 4, 3)).Update();
+			new TrackBackRecord(new ItemID(deleted), "ping", "excerpt", "http://example.com/", "blog", IPAddress.Loopback, new DateTime(2007, 4, 3)).Update();
 			site.Restart();
 			site.WaitFor(new SiteClient(site), "Content.modf?id=" + published, "Item " + published);
 			seeded = true;
@@ -123,11 +123,11 @@ namespace MagSite.Tests
 		public void EditingAPublishedItemOpensItsDuplicatedDraftWithItsAttachments()
 		{
 			SiteClient.Page edited = client.Get("AdminWrite.aspx?id=" + published);
-			Assert.Equal(site.Url("AdminWrite.aspx?id=7005" + published.Substring(4)), edited.Url);
+			Assert.Equal(site.Url("AdminWrite.aspx?id=7007" + published.Substring(4)), edited.Url);
 			Assert.Contains("value=\"Item " + published + "\"", edited.Body);
 			Assert.Contains("Text of " + published, edited.Body);
 			Assert.Contains("<option value=\"1: A document (doc.txt)\">", edited.Body);
-			Assert.True(File.Exists(Path.Combine(site.Run, "ext", "attach", "7005" + published.Substring(4), "doc.txt")));
+			Assert.True(File.Exists(Path.Combine(site.Run, "ext", "attach", "7007" + published.Substring(4), "doc.txt")));
 			Assert.Contains("name=\"TextBoxYear\" disabled=\"disabled\"", edited.Body);
 		}
 
