@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -70,10 +71,20 @@ namespace MagSite.Tests
 			get { return Path.Combine(Run, "data"); }
 		}
 
-		/// <summary>Makes the site start its application again, so that it reads the data folder anew.</summary>
+		private int restarts()
+		{
+			return Regex.Matches(File.ReadAllText(Path.Combine(Run, "log", "fastcgi.log")), "Change: web.config").Count;
+		}
+
+		/// <summary>Makes the site start its application again, so that it reads the data folder anew,
+		/// and waits until the old application has gone (sign in again after this: the new one has new keys).</summary>
 		public void Restart()
 		{
+			int before = restarts();
 			File.SetLastWriteTime(Path.Combine(Run, "site", "web.config"), DateTime.Now);
+			for (int i = 0; i < 100 && restarts() == before; i++)
+				Thread.Sleep(100);
+			Thread.Sleep(2000);
 		}
 
 		/// <summary>Requests the page until it contains the text, for pages that change after a restart.</summary>
