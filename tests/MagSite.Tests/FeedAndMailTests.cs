@@ -20,13 +20,6 @@ namespace MagSite.Tests
 			this.site = site;
 		}
 
-		/// <summary>Restarts the site and waits until the old application is gone (fastcgi-mono-server drops a request that meets its unloading).</summary>
-		private void restart()
-		{
-			site.Restart();
-			Thread.Sleep(2000);
-		}
-
 		/// <summary>A keyword of its own, short name in lower case, with one item for each ID; the site rereads the data.</summary>
 		private FullKeyword addKeyword(string name, string smtpHost, params ItemID[] items)
 		{
@@ -41,7 +34,7 @@ namespace MagSite.Tests
 			def.Update();
 			foreach (ItemID item in items)
 				ItemListManager.ContentList.AddItem(item, "Item " + item.ID, EBodyType.PlaneText, "Text of " + item.ID, keyword);
-			restart();
+			site.Restart();
 			return keyword;
 		}
 
@@ -60,7 +53,7 @@ namespace MagSite.Tests
 			FullKeyword sub = SiteData.Keyword("Feeds2006", "Sub");
 			SectionDefManager.AddKeyword(sub).Update();
 			ItemListManager.ContentList.AddItem(new ItemID("20060103000000"), "Sub item", EBodyType.PlaneText, "Sub text", sub);
-			restart();
+			site.Restart();
 			SiteClient client = new SiteClient(site);
 
 			string feed = site.WaitFor(client, "rss.aspx?s=feeds2006", "Sub item").Body;
