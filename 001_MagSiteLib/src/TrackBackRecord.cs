@@ -32,7 +32,7 @@ namespace MagSiteLib {
 			Url = url;
 			SiteName = siteName;
 			IpAddress = ipAddress;
-			RecievedDateTime = recievedDateTime;
+			RecievedDateTime = recievedDateTime.AddTicks(-(recievedDateTime.Ticks % TimeSpan.TicksPerSecond));
 		}
 		public TrackBackRecord(ItemID itemID, DateTime recievedDateTime) {
 			ItemID = itemID;
