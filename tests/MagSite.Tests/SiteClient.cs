@@ -16,6 +16,7 @@ namespace MagSite.Tests
 			public HttpStatusCode Status;
 			public string Url;
 			public string Location;
+			public string Refresh;
 			public string Body;
 		}
 
@@ -60,6 +61,7 @@ namespace MagSite.Tests
 				page.Status = response.StatusCode;
 				page.Url = response.ResponseUri.ToString();
 				page.Location = response.Headers["Location"];
+				page.Refresh = response.Headers["Refresh"];
 				page.Body = reader.ReadToEnd();
 				return page;
 			}
