@@ -58,7 +58,7 @@ namespace MagSite.Tests
 			FullKeyword keyword = SiteData.Keyword("AdmPage");
 			SectionDefManager.AddKeyword(keyword).Update();
 			SectionDefManager.AddKeyword(SiteData.Keyword("AdmPage", "AdmPageChild")).Update();
-			ItemListManager.ContentList.AddItem(new ItemID("20050401100000"), "Item of AdmPage", EBodyType.PlaneText, "Text.", keyword);
+			ItemListManager.ContentList.AddItem(new ItemID("20080401100000"), "Item of AdmPage", EBodyType.PlaneText, "Text.", keyword);
 			DraftManager.ReserveDraftID(keyword);
 			site.Restart();
 
@@ -69,7 +69,7 @@ namespace MagSite.Tests
 			Assert.Contains(">AdmPageChild</a>", page.Body);
 			Assert.Contains("<h2>このキーワードの作成中コンテンツ一覧</h2>", page.Body);
 			Assert.Contains("(タイトル未入力)", page.Body);
-			Assert.Contains("<a href=\"Content.modf?id=20050401100000\">Item of AdmPage</a>", page.Body);
+			Assert.Contains("<a href=\"Content.modf?id=20080401100000\">Item of AdmPage</a>", page.Body);
 			Assert.Contains("<a href=\"AdminEditDef.aspx?" + kw + "\">", page.Body);
 			Assert.Contains("子キーワードを持つキーワードは削除できません。", page.Body);
 			Assert.Contains("一般ライターIDの追加", page.Body);
