@@ -213,6 +213,7 @@ namespace MagSite.Tests
 			Assert.Contains("空欄にした場合: <strong>Parent title</strong>", form.Body);
 
 			SiteClient.Page saved = client.Submit(form, "TextBoxTitle", "Sub title", "CheckBoxHeaderTextType", "on",
+				"TextBoxFootText", "<b>Bold</b> footer", "CheckboxFootTextType", "on",
 				"TextBoxSmtpServerHostName", site.SmtpHost, "TextBoxShortKeyword", "admdefsub2", "ButtonSubmit", "変更する");
 			Assert.Contains("<p>変更しました。</p>", saved.Body);
 			string file = def("AdmDef", "AdmDefSub");
@@ -223,6 +224,7 @@ namespace MagSite.Tests
 			form = client.Get("AdminEditDef.aspx?s=admdefsub2");
 			Assert.Contains("value=\"Sub title\"", form.Body);
 			Assert.Contains("checked=\"checked\"", form.Body);
+			Assert.Contains("<b>Bold</b> footer", client.Get("default.modf?s=admdefsub2").Body);
 
 			SiteClient.Page refused = client.Submit(form, "TextBoxTitle", "Refused title", "TextBoxShortKeyword", "admdef", "ButtonSubmit", "変更する");
 			Assert.Contains("短い名前 [admdef] は既に使用されています。", refused.Body);
