@@ -4,7 +4,8 @@
  * use, written with the it prefix those pages bind). Two markups are known:
  *   $$category name$$!  files the content under the category "name" and shows nothing;
  *   $$file number$$!    shows the attached file of that number, a picture as a linked image and
- *                       any other file as a link, and leaves it out of the attached-file menu.
+ *                       any other file as a link, and leaves it out of the attached-file menu;
+ *                       every file given that the body does not place is put back in the menu.
  * An unknown markup, a bad parameter or an error node from the parser is shown as an error text
  * and sets EncountedError.
  */
@@ -30,6 +31,10 @@ namespace MagSiteLib
 		{
 			this.attachedFileInformations = attachedFileInformations;
 			this.preview = preview;
+			foreach (Item.AttachedFile file in attachedFileInformations.AttachedFiles)
+			{
+				file.DisabledInMenu = false;
+			}
 			StringBuilder builder = new StringBuilder();
 			foreach (MagNode line in tree.Children)
 			{

@@ -153,6 +153,8 @@ namespace MagSite.Tests
 			Assert.Equal("Pic.aspx?id=20040101000000&n=2&w=600", doc.SelectSingleNode("/div/a/@href").Value);
 			Assert.Equal("/abc/resize/20040101000000/300/photo.jpg", doc.SelectSingleNode("/div/a/img/@src").Value);
 			Assert.True(picture.DisabledInMenu);
+			magml.Compile("Hello", new MagAttachedFileInformations(itemID, new[] { picture }), false);
+			Assert.False(picture.DisabledInMenu);
 
 			MagML wrong = new MagML();
 			wrong.Compile("$$nosuch x$$! and $$file 9$$! and $$category open", new MagAttachedFileInformations(itemID, new Item.AttachedFile[0]), true);
