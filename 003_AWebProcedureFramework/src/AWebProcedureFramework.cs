@@ -38,9 +38,12 @@ namespace AWebProcedureFramework
 
 		public static string BuildWebProcedureURL(WebProcedureItem item, NameValueCollection parameters)
 		{
-			if (!itemTable.ContainsKey(item.ItemIDName))
+			lock (itemTable.SyncRoot)
 			{
-				itemTable.Add(item.ItemIDName, item);
+				if (!itemTable.ContainsKey(item.ItemIDName))
+				{
+					itemTable.Add(item.ItemIDName, item);
+				}
 			}
 			StringBuilder strb = new StringBuilder();
 
@@ -66,6 +69,10 @@ namespace AWebProcedureFramework
 			if (request["target"] != null && itemTable.ContainsKey(request["target"]))
 			{
 				item = (WebProcedureItem)itemTable[request["target"]];
+			}
+			if (item == null)
+			{
+				throw new ApplicationException("未知のtargetが指定されました。targetは登録されたWebプロシージャでなければなりません。");
 			}
 		
 			switch(request["state"])

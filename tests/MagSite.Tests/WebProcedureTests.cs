@@ -41,6 +41,8 @@ namespace MagSite.Tests
 
 			Assert.Throws<ApplicationException>(() => WebProcedure.ProcessProcedurePage(
 				requestFor("AdminFn.aspx?target=sendTb&state=done"), delegate(string n, string v) { }, new StringWriter(), null));
+			Assert.Throws<ApplicationException>(() => WebProcedure.ProcessProcedurePage(
+				requestFor("AdminFn.aspx?target=other&state=notify"), delegate(string n, string v) { }, new StringWriter(), null));
 		}
 	}
 }
