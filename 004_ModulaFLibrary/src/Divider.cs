@@ -23,6 +23,8 @@ namespace ModulaFLibrary {
 			XmlNodeList nodeList = doc.SelectNodes("/it:modulafContent/it:module[@layout='main']", nsmgr);
 			foreach(XmlNode node in nodeList) {
 				list.Add((XmlElement)node);
+			}
+			foreach(XmlElement node in list) {
 				node.ParentNode.RemoveChild(node);
 			}
 			return (XmlElement[])list.ToArray(typeof(XmlElement));
@@ -96,7 +98,7 @@ namespace ModulaFLibrary {
 					doc.DocumentElement.AppendChild(module);
 				}
 
-				if (doc.SelectSingleNode(
+				if (primaryModule != null && doc.SelectSingleNode(
 					"/it:modulafContent/it:module[@primary='true']", nsmgr) == null) {
 					doc.DocumentElement.AppendChild(primaryModule);
 

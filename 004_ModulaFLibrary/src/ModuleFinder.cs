@@ -30,7 +30,9 @@ namespace ModulaFLibrary {
 			foreach(string path in modulePaths) {
 				string newpath = Path.Combine(path, filename);
 				if (File.Exists(newpath)) {
-					modulePathCache[filename.ToLower()] = newpath;
+					lock (modulePathCache.SyncRoot) {
+						modulePathCache[filename.ToLower()] = newpath;
+					}
 					return newpath;
 				}
 			}

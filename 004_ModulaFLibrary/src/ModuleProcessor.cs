@@ -148,7 +148,9 @@ namespace ModulaFLibrary {
 				doc = new XmlDocument();
 				doc.Load(filepath);
 
-				moduleCache[filepath] = doc;
+				lock (moduleCache.SyncRoot) {
+					moduleCache[filepath] = doc;
+				}
 			}
 			return doc;
 		}

@@ -70,10 +70,14 @@ namespace ModulaFLibrary {
 			nsmgr.AddNamespace(string.Empty, "http://www.w3.org/1999/xhtml");
 
 			XmlNodeList nodeList = doc.SelectNodes("/it:modulafContent/it:module[@option='external']/*", nsmgr);
+			System.Collections.ArrayList list = new System.Collections.ArrayList();
 			foreach(XmlNode node in nodeList) {
 				if (node.NamespaceURI != "http://www.sellavio.co.jp/xmlns/modulaf/interim" || node.LocalName != "title"){
-					node.ParentNode.RemoveChild(node);
+					list.Add(node);
 				}
+			}
+			foreach(XmlNode node in list) {
+				node.ParentNode.RemoveChild(node);
 			}
 		}
 

@@ -49,6 +49,9 @@ namespace ModulaFLibrary
 
     public static string RemoveUriParam(string uri, string paramNameWithEqual){
       int paramStart = uri.IndexOf(paramNameWithEqual);
+      while(paramStart > 0 && uri[paramStart - 1] != '?' && uri[paramStart - 1] != '&'){
+	paramStart = uri.IndexOf(paramNameWithEqual, paramStart + 1);
+      }
       if(paramStart >= 0){
 	int paramEnd = paramStart;
 	while(paramEnd < uri.Length){

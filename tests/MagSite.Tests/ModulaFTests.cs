@@ -116,6 +116,11 @@ namespace MagSite.Tests
 			XmlElement primary = (XmlElement)last.SelectSingleNode("//it:module[@primary='true']", nsmgr);
 			Assert.Equal("hidden", primary.GetAttribute("layout"));
 			Assert.Null(primary.SelectSingleNode("it:body", nsmgr));
+
+			XmlDocument withoutPrimary = longInterimDocument();
+			withoutPrimary.DocumentElement.FirstChild.Attributes.RemoveNamedItem("primary");
+			Divider.Divide(withoutPrimary, 350, 1);
+			Assert.DoesNotContain("head", withoutPrimary.DocumentElement.InnerText);
 		}
 	}
 }
