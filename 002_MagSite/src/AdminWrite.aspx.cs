@@ -128,7 +128,7 @@ namespace MagSite {
 
 		private bool editMode {
 			get {
-				return handlingItemID.IsDuplicatedDraftItemID();
+				return URIQueryParser.ParseID(this.Request.Params).IsDuplicatedDraftItemID();
 			}
 		}
 
@@ -196,7 +196,11 @@ namespace MagSite {
 			int minute = getIntegerValue(this.TextBoxMinute.Text, 0, 59, "分");
 			int second = getIntegerValue(this.TextBoxSecond.Text, 0, 59, "秒");
 
-			return new DateTime(year, month, day, hour, minute, second);
+			try {
+				return new DateTime(year, month, day, hour, minute, second);
+			} catch (ArgumentOutOfRangeException e) {
+				throw new FormatException(year.ToString() + "年" + month.ToString() + "月に" + day.ToString() + "日はありません。", e);
+			}
 		}
 
 		private void setDateTimeFields() {
@@ -245,7 +249,7 @@ namespace MagSite {
 			StringBuilder sb = new StringBuilder();
 			foreach (char ch in original) {
 				if (isInvalidChar(ch)) {
-					message.AppendFormat("{0}文字目の{1,8:x4}を半角空白文字に置き換えました。\r\n", message.Length, (int) ch);
+					message.AppendFormat("{0}文字目の{1,8:x4}を半角空白文字に置き換えました。\r\n", sb.Length + 1, (int) ch);
 					sb.Append(' ');
 				} else {
 					sb.Append(ch);
@@ -478,6 +482,7 @@ namespace MagSite {
 			// 新規作成の場合
 			// idがNoItem → 新規作成中コンテンツの情報を割り当て、その内容を入力させる。
 			if (this.handlingItemID.IsNoItem()) {
+				Authorization.ConfirmAccessPermission(this.User.Identity.Name, URIQueryParser.ParseKeyword(this.Request.Params));
 				ItemID id = DraftManager.ReserveDraftID(URIQueryParser.ParseKeyword(this.Request.Params));
 
 				// GETメソッドでリダイレクトして、このページを読み直させるために、URLを組み立てる
@@ -492,6 +497,7 @@ namespace MagSite {
 			// idが正式アイテム → その内容を複製して入力に供する→idを複製用作業アイテムのidに変えてリロード
 			if (this.handlingItemID.IsNormalItemID() || this.handlingItemID.IsAboutKeywordItemID() || this.handlingItemID.IsCommonNoticeItemID()) {
 				ItemID newID = this.handlingItemID.ToDuplicatedDraftItemID();
+				Authorization.ConfirmAccessPermission(this.User.Identity.Name, ItemListManager.ContentList.GetItem(this.handlingItemID).Keyword);
 
 				// 既に作成途中の同じアイテムがあれば削除
 				if (DraftManager.IsExist(newID)) {
@@ -532,7 +538,7 @@ namespace MagSite {
 
 		// 作成中文書を保管する
 		private void Page_Unload(object sender, EventArgs e) {
-			if (this.handlingItemID.IsDraftItemID()) {
+			if (this.handlingItemID.IsDraftItemID() && Authorization.HasAccessPermission(this.User.Identity.Name, this.keyword)) {
 				updateItemWithoutAttachedFiles(this.handlingItemID);
 			}
 		}

@@ -173,6 +173,12 @@ namespace MagSite.Tests
 			SiteClient.Page refused = writer.Get("AdminFn.aspx?s=admother&fn=delkwconf");
 			Assert.Contains("<p>認証されたIDでアクセスが許可されないページ、情報、機能がリクエストされました。</p>", refused.Body);
 			Assert.Contains("Logon.aspx", writer.Get("Admin.aspx?s=admwriter").Url);
+			signIn(writer, "admwriter", "wpass", "/Admin.aspx?s=admwriter");
+			Assert.DoesNotContain("draft", writer.Get("AdminWrite.aspx?s=admother").Url);
+			SiteClient.Page draft = client.Get("AdminWrite.aspx?s=admother");
+			signIn(writer, "admwriter", "wpass", "/Admin.aspx?s=admwriter");
+			writer.Submit(draft, "TextBoxTitle", "By the writer", "ButtonPreview", "確認");
+			Assert.DoesNotContain("By the writer", client.Get(draft.Url).Body);
 
 			Assert.Contains("指定された一般ライターIDが見つかりません。", client.Get("AdminFn.aspx?s=admwriter&fn=delgeneralidconf&generalid=nobody").Body);
 			SiteClient.Page confirm = client.Get("AdminFn.aspx?s=admwriter&fn=delgeneralidconf&generalid=admwriter");
