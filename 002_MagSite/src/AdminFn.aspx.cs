@@ -1098,29 +1098,32 @@ namespace MagSite
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			/* 動作モード */
-			if (internalCodeFnHash == null)
+			lock (typeof(AdminFn))
 			{
-				internalCodeFnHash = new Hashtable(20*10/9+1);
-				/* 個々の機能に合わせたハッシュの設定 */
-				internalCodeFnHash.Add("proc",0);
-				internalCodeFnHash.Add("delcontconf",1);
-				internalCodeFnHash.Add("delcont",2);
-				internalCodeFnHash.Add("addkw",3);
-				internalCodeFnHash.Add("fillShortKW",4);
-				internalCodeFnHash.Add("delkwconf",5);
-				internalCodeFnHash.Add("delkw",6);
-				internalCodeFnHash.Add("changemasteridconf",7);
-				internalCodeFnHash.Add("changemasterid",8);
-				internalCodeFnHash.Add("addgeneralid",9);
-				internalCodeFnHash.Add("delgeneralidconf",10);
-				internalCodeFnHash.Add("delgeneralid",11);
-				internalCodeFnHash.Add("deltbreqconf",12);
-				internalCodeFnHash.Add("deltbreq",13);
-				internalCodeFnHash.Add("tblist",14);
-				internalCodeFnHash.Add("deltbrcvconf",15);
-				internalCodeFnHash.Add("deltbrcv",16);
-				internalCodeFnHash.Add("tbwait",17);
-				internalCodeFnHash.Add("tbgo",18);
+				if (internalCodeFnHash == null)
+				{
+					internalCodeFnHash = new Hashtable(20*10/9+1);
+					/* 個々の機能に合わせたハッシュの設定 */
+					internalCodeFnHash.Add("proc",0);
+					internalCodeFnHash.Add("delcontconf",1);
+					internalCodeFnHash.Add("delcont",2);
+					internalCodeFnHash.Add("addkw",3);
+					internalCodeFnHash.Add("fillShortKW",4);
+					internalCodeFnHash.Add("delkwconf",5);
+					internalCodeFnHash.Add("delkw",6);
+					internalCodeFnHash.Add("changemasteridconf",7);
+					internalCodeFnHash.Add("changemasterid",8);
+					internalCodeFnHash.Add("addgeneralid",9);
+					internalCodeFnHash.Add("delgeneralidconf",10);
+					internalCodeFnHash.Add("delgeneralid",11);
+					internalCodeFnHash.Add("deltbreqconf",12);
+					internalCodeFnHash.Add("deltbreq",13);
+					internalCodeFnHash.Add("tblist",14);
+					internalCodeFnHash.Add("deltbrcvconf",15);
+					internalCodeFnHash.Add("deltbrcv",16);
+					internalCodeFnHash.Add("tbwait",17);
+					internalCodeFnHash.Add("tbgo",18);
+				}
 			}
 
 			/* keyword, itemIDの取得 */

@@ -72,7 +72,7 @@ namespace MagSite
 						}
 					}
 				
-					if (backReturn != string.Empty && backReturn.IndexOf('/') < 0 && backReturn.IndexOf('<') < 0)
+					if (backReturn != string.Empty && backReturn.IndexOf('/') < 0 && backReturn.IndexOf('<') < 0 && backReturn.IndexOf(':') < 0)
 					{
 						menu.WriteText("[");
 						menu.WriteAText(backReturn, "戻る");

@@ -250,7 +250,13 @@ namespace MagSite
 
 			// システム管理者にメールを送る
 			// ここでエラーが発生しても本処理は取り消さないことにする。
-			sendAdministrator(itemID, record);
+			try
+			{
+				sendAdministrator(itemID, record);
+			}
+			catch (Exception)
+			{
+			}
 		}
 
 		#region Web フォーム デザイナで生成されたコード

@@ -139,6 +139,10 @@ namespace MagSite
 				LabelMessage.Text = "本文に何も入力されていません。少なくとも本文に入力してください。";
 				return;
 			}
+			if ( ItemListManager.ContentList.GetItem(new ItemID(TextBoxID.Text)).IsDummyItem() == true )
+			{
+				return;
+			}
 			
 			sendAdministrator(new ItemID(TextBoxID.Text));
 			LabelMessage.Text = "メッセージの送信を完了しました。";

@@ -94,6 +94,7 @@ namespace MagSite.Tests
 			Assert.Contains("本文が入力されていません。", message(client.Submit(page, "TextBoxTitle", "T", "TextBoxBody", " ", "ButtonPreview", "確認")));
 			Assert.Contains("does not match the end tag", message(client.Submit(page, "TextBoxTitle", "T", "TextBoxBody", "<p>open", "DropDownListBodyType", "XHTML", "ButtonPreview", "確認")));
 			Assert.Contains("MagMLの記述エラーが検出されました。", message(client.Submit(page, "TextBoxTitle", "T", "TextBoxBody", "$$nosuch x$$!", "DropDownListBodyType", "MagML", "ButtonPreview", "確認")));
+			Assert.Contains("2007年2月に30日はありません。", message(client.Submit(page, "TextBoxTitle", "T", "TextBoxBody", "x", "TextBoxYear", "2007", "TextBoxMonth", "2", "TextBoxDay", "30", "ButtonPreview", "確認")));
 			Assert.Contains("<p>plain &amp; text</p>", message(client.Submit(page, "TextBoxTitle", "T", "TextBoxBody", "plain & text", "DropDownListBodyType", "PlaneText", "ButtonPreview", "確認")));
 			Assert.Contains("<p>marked up</p>", message(client.Submit(page, "TextBoxTitle", "T", "TextBoxBody", "<p>marked up</p>", "DropDownListBodyType", "XHTML", "ButtonPreview", "確認")));
 
@@ -158,6 +159,7 @@ namespace MagSite.Tests
 			Assert.Contains("600x300</a>", pic.Body);
 			Assert.Equal(HttpStatusCode.OK, client.Get("ext/resize/" + id + "/300/wide.png").Status);
 			Assert.Contains("[<a href=\"Content.modf?id=" + published + "\">戻る</a>]", client.Get("Pic.aspx?id=" + published + "&n=1").Body);
+			Assert.DoesNotContain("href=\"mailto:", client.Get("Pic.aspx?id=" + id + "&n=1&ret=mailto:writer@example.com").Body);
 			Assert.Equal(HttpStatusCode.InternalServerError, client.Get("Pic.aspx?id=" + id + "&n=9").Status);
 		}
 
