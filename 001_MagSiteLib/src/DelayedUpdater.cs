@@ -88,11 +88,12 @@ namespace MagSiteLib
 
 		private static void rawStartTimer()
 		{
-			// Resumes only a suspended thread, so calling this while the thread runs or sleeps
-			// does nothing; the thread object is the lock, so start and stop don't interleave.
+			// Resumes a suspended thread, or one asked to suspend while it sleeps, so calling this
+			// while the thread runs does nothing; the thread object is the lock, so start and stop
+			// don't interleave.
 			lock (houseKeeperThread)
 			{
-				if (houseKeeperThread.ThreadState == ThreadState.Suspended) houseKeeperThread.Resume();
+				if ((houseKeeperThread.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0) houseKeeperThread.Resume();
 			}
 		}
 
@@ -406,7 +407,15 @@ namespace MagSiteLib
 				// Sleeps one second between ticks, so the period is one second plus the tick's own
 				// work; the loop has no exit.
 				Thread.Sleep(new TimeSpan( 0,0,1 ));
-				timerHandler(null);
+				try
+				{
+					timerHandler(null);
+				}
+				catch (Exception)
+				{
+					// timerHandler catches its work's exceptions, so only a failed report (section
+					// lookup or mail) gets here; the thread goes on and reports again next tick.
+				}
 			}
 		}
 
@@ -507,6 +516,7 @@ namespace MagSiteLib
 			// The thread is started on the first use of DelayedUpdater, so background writing
 			// begins only once some code touches the class.
 			houseKeeperThread = new Thread(new ThreadStart(internalCallBack));
+			houseKeeperThread.IsBackground = true; // プロセスの終了を妨げない
 			houseKeeperThread.Start();
         }
     }
