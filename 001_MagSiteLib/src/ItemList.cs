@@ -44,7 +44,8 @@ namespace MagSiteLib
 				keywordList.Remove( itemID );
 
 				// キーワードをベースにした一覧からも削除する
-				Hashtable removeKeywordList = ( Hashtable )keywordBasedList[ keywordToRemove ];
+				// ファイル名に"_"のないアイテムはキーワードがnullなので、その一覧はない
+				Hashtable removeKeywordList = keywordToRemove == null ? null : ( Hashtable )keywordBasedList[ keywordToRemove ];
 				if( removeKeywordList != null )
 					removeKeywordList.Remove( itemID );
 
@@ -76,6 +77,7 @@ namespace MagSiteLib
 					}
 					newKeywordList.Add( itemID, fullList[ itemID ] );
 				}
+				keywordList[ itemID ] = newKeyword;
 			}
 		}
 
@@ -623,12 +625,15 @@ namespace MagSiteLib
 		/// </summary>
 		public void AddNewKeyword( FullKeyword keyword )
 		{
-			Hashtable targetKeywordList = ( Hashtable )keywordBasedList[ keyword ];
-			if( targetKeywordList == null )
+			lock( this )
 			{
-				targetKeywordList = new Hashtable();
-				keywordBasedList.Add( keyword, targetKeywordList );
-				addEmptyParentKeyword( keyword );
+				Hashtable targetKeywordList = ( Hashtable )keywordBasedList[ keyword ];
+				if( targetKeywordList == null )
+				{
+					targetKeywordList = new Hashtable();
+					keywordBasedList.Add( keyword, targetKeywordList );
+					addEmptyParentKeyword( keyword );
+				}
 			}
 		}
 
@@ -648,7 +653,7 @@ namespace MagSiteLib
 				// 一応なので、従属するitem一覧にも影響を行います。
 				ArrayList keysToRemove = new ArrayList();
 				foreach( ItemID itemID in keywordList.Keys )
-					if( keywordList[ itemID ] == keyword )
+					if( ( FullKeyword )keywordList[ itemID ] == keyword )
 						keysToRemove.Add( itemID );
 				foreach ( ItemID itemIDToRemove in keysToRemove )
 					keywordList.Remove( itemIDToRemove );

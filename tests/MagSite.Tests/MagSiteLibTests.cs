@@ -19,7 +19,12 @@ namespace MagSite.Tests
 			ItemListManager.ContentList.AddItem(newer, "second", EBodyType.PlaneText, "text 2", keyword);
 			ItemListManager.ContentList.AddItem(older, "first", EBodyType.PlaneText, "text 1", keyword.GetParentKeyword());
 
+			ItemID message = new ItemID("20040301000000");
+			File.WriteAllText(FileLayout.GetSystemMessageFileName(message, FullKeyword.NoKeyword), "");
+
 			ItemListManager.Reset();
+			ItemListManager.SystemMessageList.Remove(message);
+			Assert.False(ItemListManager.SystemMessageList.IsExist(message));
 			ItemList list = ItemListManager.ContentList;
 			Assert.Equal(new[] { newer }, list.GetItemIDs(keyword));
 			Assert.Equal("second", list.GetItem(newer).Subject);
