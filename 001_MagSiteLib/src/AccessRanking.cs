@@ -99,12 +99,14 @@ namespace MagSiteLib
 		public int GetCount( object target )
 		{
 			// Linear search by ToString text that returns the first match's count.
-			foreach ( PointTargetPair ppair in list )
-			{
-				if ( ppair.Target.ToString() == target.ToString() ) 
-					return ppair.Count;
+			lock ( this ) {
+				foreach ( PointTargetPair ppair in list )
+				{
+					if ( ppair.Target.ToString() == target.ToString() ) 
+						return ppair.Count;
+				}
+				return 0;
 			}
-			return 0;
 		}
 
 		/// <summary>
