@@ -33,14 +33,18 @@ namespace MagSiteLib {
 		/// Duplicates are kept, and the change stays in memory until Update.
 		/// </summary>
 		public void Add(string itemID) {
-			categoryItems.Add(itemID);
+			lock(this){
+				categoryItems.Add(itemID);
+			}
 		}
 
 		/// <summary>
 		/// Removes only the first equal ID and does nothing if it is absent.
 		/// </summary>
 		public void Remove(string itemID) {
-			categoryItems.Remove(itemID);
+			lock(this){
+				categoryItems.Remove(itemID);
+			}
 		}
 
 		public Category(string categoryName) {
