@@ -69,8 +69,10 @@ namespace MagSiteLib
 							{
 								graphics.Clear(Color.Black);
 
-								Brush brush = new SolidBrush( Color.White );
-								graphics.DrawString( text, font, brush, 0, 0 );
+								using ( Brush brush = new SolidBrush( Color.White ) )
+								{
+									graphics.DrawString( text, font, brush, 0, 0 );
+								}
 							}
 							// 結果を保存する
 							image.Save( FileLayout.GetBitmapTextFilenamePng( text ), ImageFormat.Png );
@@ -88,14 +90,17 @@ namespace MagSiteLib
 		private static string getPictureUrl( string text, string extention, Hashtable table )
 		{
 			// Entries are keyed by the text itself; Reset empties both tables so the next request
-			// draws again.
-			if ( table[text] != null ) return (string)table[text];
+			// draws again. The lock keeps two requests for one text from drawing it at once.
+			lock ( typeof( BitmapText ) )
+			{
+				if ( table[text] != null ) return (string)table[text];
 
-			createBitmapTextFile( text );
-			string result = FileLayout.ExternalDocumentRootURLHeader + "text/" + EncodeText( text ) + extention;
+				createBitmapTextFile( text );
+				string result = FileLayout.ExternalDocumentRootURLHeader + "text/" + EncodeText( text ) + extention;
 
-			table.Add( text, result );
-			return result;
+				table.Add( text, result );
+				return result;
+			}
 		}
 
 		// PNGフォーマットのURLを取る
