@@ -317,7 +317,7 @@ namespace MagSiteLib
 
 		public static void Reset()
 		{
-			lock(typeof(SectionDefManager))
+			lock(typeof(ShortKeywordFinder))
 			{
 				table = new System.Collections.Hashtable();
 			}
@@ -354,15 +354,18 @@ namespace MagSiteLib
 
 		public static void RemoveByKeyword(FullKeyword fullkeyword)
 		{
-			foreach(string sk in table.Keys)
+			lock(typeof(ShortKeywordFinder))
 			{
-				if ((System.Object)(table[sk])==(System.Object)fullkeyword)
+				foreach(string sk in table.Keys)
 				{
-					table.Remove(sk);
-					return;
+					if ((System.Object)(table[sk])==(System.Object)fullkeyword)
+					{
+						table.Remove(sk);
+						return;
+					}
 				}
+				throw new System.ApplicationException("ShortKeywordFinderに存在しないキーワードの削除がリクエストされ巻いた。");
 			}
-			throw new System.ApplicationException("ShortKeywordFinderに存在しないキーワードの削除がリクエストされ巻いた。");
 		}
 
 		public static bool Replace(string shortKeyword,FullKeyword fullkeyword)
@@ -453,12 +456,15 @@ namespace MagSiteLib
 		/// </summary>
 		public static FullKeyword[] GetKeywordsInSectionDefs()
 		{
-			System.Collections.ArrayList al = new System.Collections.ArrayList();
-			foreach (FullKeyword kw in table.Keys)
+			lock(typeof(SectionDefManager))
 			{
-				if (!kw.IsNoKeyword()) al.Add(kw);
+				System.Collections.ArrayList al = new System.Collections.ArrayList();
+				foreach (FullKeyword kw in table.Keys)
+				{
+					if (!kw.IsNoKeyword()) al.Add(kw);
+				}
+				return (FullKeyword[])(al.ToArray(typeof(FullKeyword)));
 			}
-			return (FullKeyword[])(al.ToArray(typeof(FullKeyword)));
 		}
 
 		public static FullKeyword ShortKeywordToKeyword(string shortKeyword)
