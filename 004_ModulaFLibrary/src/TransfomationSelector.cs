@@ -74,8 +74,7 @@ namespace ModulaFLibrary
 		temp.Length = 0;
 	      }
 	    }else if(reader.NodeType == XmlNodeType.EndElement){
-	      string tag;
-	      switch(tag = reader.LocalName){
+	      switch(reader.LocalName){
 		case "rexp":
 		  newInfo.RExp = temp.ToString();
 		  break;
