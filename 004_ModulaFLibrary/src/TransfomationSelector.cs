@@ -55,7 +55,7 @@ namespace ModulaFLibrary
       
     }
     
-    private static void loadTransformationSelectorFiles(string selectorPath, ArrayList list){
+    private static void loadTransformationSelectorFile(string selectorPath, ArrayList list){
       XmlTextReader textReader = new XmlTextReader(selectorPath);
       textReader.XmlResolver = null;
       XmlValidatingReader reader = new XmlValidatingReader(textReader);
@@ -122,7 +122,7 @@ namespace ModulaFLibrary
       foreach(string selectorPath in selectorPaths){
 	Logger.Write("try to load " + selectorPath + " as transformation");
 	if(System.IO.File.Exists(selectorPath)){
-	  loadTransformationSelectorFiles(selectorPath, list);
+	  loadTransformationSelectorFile(selectorPath, list);
 	}
       }
       return (TransformationInfo[])(list.ToArray(typeof(TransformationInfo)));
