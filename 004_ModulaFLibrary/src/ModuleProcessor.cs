@@ -15,8 +15,8 @@ namespace ModulaFLibrary {
 		}
 
 		private static void callAssemblyModule(XmlWriter xmlWriter, string targetAssembly, string targetClass, string targetMethod, object parameterList, string id) {
-			Assembly a = Assembly.LoadFrom(targetAssembly);
-			Type type = a.GetType(targetClass);
+			Assembly assembly = Assembly.LoadFrom(targetAssembly);
+			Type type = assembly.GetType(targetClass);
 			if (type == null) {
 				throw new ApplicationException(targetAssembly + "に" + targetClass + "は見付かりません。");
 			}
