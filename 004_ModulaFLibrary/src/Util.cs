@@ -71,10 +71,10 @@ namespace ModulaFLibrary
 
     public static string BuildUriBaseForTranslation(string uri, string paramNameWithEqual){
       uri = RemoveUriParam(uri, paramNameWithEqual);
-      if(uri.ToString().IndexOf('?')>=0){
-	return uri.ToString()+'&';
+      if(uri.IndexOf('?')>=0){
+	return uri+'&';
       }else{
-	return uri.ToString()+'?';
+	return uri+'?';
       }
     }
   }
