@@ -63,38 +63,38 @@ namespace MagSiteLib
 					= FileLayout.GetAttachedDirectoryNameWithoutMkDir( srcItemID );
 				string dstAttachedFileDirectory
 					= FileLayout.GetAttachedDirectoryNameWithoutMkDir( dstItemID );
-				string t1 = dstAttachedFileDirectory + ".tmp";
-				string b1
+				string tempAttachedFileDirectory = dstAttachedFileDirectory + ".tmp";
+				string bakAttachedFileDirectory
 					= FileLayout.GetAttachedDirectoryNameForBackupWithoutMkDir( dstItemID );
 				bool bAttached
 					= copySub( srcAttachedFileDirectory,
-					           dstAttachedFileDirectory, t1, b1 );
+					           dstAttachedFileDirectory, tempAttachedFileDirectory, bakAttachedFileDirectory );
 
 				// 縮小キャッシュを移行します。
 				string srcResizeCacheDirectory
 					= FileLayout.GetResizeCacheDirectoryNameWithoutMkDir( srcItemID );
 				string dstResizeCacheDirectory
 					= FileLayout.GetResizeCacheDirectoryNameWithoutMkDir( dstItemID );
-				string t2 = dstResizeCacheDirectory + ".tmp";
-				string b2
+				string tempResizeCacheDirectory = dstResizeCacheDirectory + ".tmp";
+				string bakResizeCacheDirectory
 					= FileLayout.GetResizeCacheDirectoryNameForBackupWithoutMkDir( dstItemID );
 				bool bResize
 					= copySub( srcResizeCacheDirectory,
-					           dstResizeCacheDirectory, t2, b2 );
+					           dstResizeCacheDirectory, tempResizeCacheDirectory, bakResizeCacheDirectory );
 
 				// いったんバックアップフォルダに移動させておき、その後本番のフォルダをバックアップに
 				// した後、修正フォルダを本番に置きかえます。
 				if( bAttached )
 				{
 					if( Directory.Exists( dstAttachedFileDirectory ) )
-						Directory.Move( dstAttachedFileDirectory, b1 );
-					Directory.Move( t1, dstAttachedFileDirectory );
+						Directory.Move( dstAttachedFileDirectory, bakAttachedFileDirectory );
+					Directory.Move( tempAttachedFileDirectory, dstAttachedFileDirectory );
 				}
 				if( bResize )
 				{
 					if( Directory.Exists( dstResizeCacheDirectory ) )
-						Directory.Move( dstResizeCacheDirectory, b2 );
-					Directory.Move( t2, dstResizeCacheDirectory );
+						Directory.Move( dstResizeCacheDirectory, bakResizeCacheDirectory );
+					Directory.Move( tempResizeCacheDirectory, dstResizeCacheDirectory );
 				}
 			}
 		}
@@ -117,7 +117,7 @@ namespace MagSiteLib
 					= FileLayout.GetAttachedDirectoryNameWithoutMkDir( srcItemID );
 				string dstAttachedFileDirectory
 					= FileLayout.GetAttachedDirectoryNameWithoutMkDir( dstItemID );
-				string b1
+				string bakAttachedFileDirectory
 					= FileLayout.GetAttachedDirectoryNameForBackupWithoutMkDir( dstItemID );
 
 				// 縮小キャッシュを移行します。
@@ -125,7 +125,7 @@ namespace MagSiteLib
 					= FileLayout.GetResizeCacheDirectoryNameWithoutMkDir( srcItemID );
 				string dstResizeCacheDirectory
 					= FileLayout.GetResizeCacheDirectoryNameWithoutMkDir( dstItemID );
-				string b2
+				string bakResizeCacheDirectory
 					= FileLayout.GetResizeCacheDirectoryNameForBackupWithoutMkDir( dstItemID );
 
 				// いったんバックアップフォルダに移動させておき、その後本番のフォルダをバックアップに
@@ -133,25 +133,25 @@ namespace MagSiteLib
 				if( Directory.Exists( srcAttachedFileDirectory ) )
 				{
 					moveAttachedFiles = true;
-					removeDirectoryIfExist( b1 );
+					removeDirectoryIfExist( bakAttachedFileDirectory );
 				}
 				if( Directory.Exists( srcResizeCacheDirectory ) )
 				{
 					moveResizedCace = true;
-					removeDirectoryIfExist( b2 );
+					removeDirectoryIfExist( bakResizeCacheDirectory );
 				}
 
 				if( moveAttachedFiles )
 				{
 					if( Directory.Exists( dstAttachedFileDirectory ) )
-						Directory.Move( dstAttachedFileDirectory, b1 );
+						Directory.Move( dstAttachedFileDirectory, bakAttachedFileDirectory );
 					Directory.Move( srcAttachedFileDirectory,
 					                dstAttachedFileDirectory );
 				}
 				if( moveResizedCace )
 				{
 					if( Directory.Exists( dstResizeCacheDirectory ) )
-						Directory.Move( dstResizeCacheDirectory, b2 );
+						Directory.Move( dstResizeCacheDirectory, bakResizeCacheDirectory );
 					Directory.Move( srcResizeCacheDirectory,
 					                dstResizeCacheDirectory );
 				}
