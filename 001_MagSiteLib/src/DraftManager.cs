@@ -27,8 +27,7 @@ namespace MagSiteLib
 					
 					if  ((itemIDAndKeyword.Length>=14)&&(itemIDAndKeyword.Substring(0,14)==draftItemID.ID))
 					{
-						Item item = new Item(new GetItemFileName(FileLayout.GetContentFileName),draftItemID,new FullKeyword(itemIDAndKeyword.Substring(15)),new NotifyUpdate(notifyUpdate));
-						return item;
+						return new Item(new GetItemFileName(FileLayout.GetContentFileName),draftItemID,new FullKeyword(itemIDAndKeyword.Substring(15)),new NotifyUpdate(notifyUpdate));
 					}
 				}
 
@@ -55,7 +54,7 @@ namespace MagSiteLib
 
 				string searchPath = FileLayout.GetDraftContentSearchMask();
 				string[] filePathes = System.IO.Directory.GetFiles(System.IO.Path.GetDirectoryName(searchPath),System.IO.Path.GetFileName(searchPath));
-				int num = 0;
+				int draftNumber = 0;
 
 				while (true)
 				{
@@ -64,18 +63,18 @@ namespace MagSiteLib
 					foreach (string fullFilePath in filePathes)
 					{
 						string itemIDAndKeyword = System.IO.Path.GetFileNameWithoutExtension(fullFilePath); //filename => id0.key.w.o.r.d
-						if ((itemIDAndKeyword.Length>=14)&&(itemIDAndKeyword.StartsWith(ItemID.CreateDraftItemID(num).ID)))
+						if ((itemIDAndKeyword.Length>=14)&&(itemIDAndKeyword.StartsWith(ItemID.CreateDraftItemID(draftNumber).ID)))
 						{
 							find = true;
 							break;
 						}
 					}
 					if (!find) break;
-					num = num + 1;
+					draftNumber = draftNumber + 1;
 
 				}
 				
-				ItemID itemID = ItemID.CreateDraftItemID(num);
+				ItemID itemID = ItemID.CreateDraftItemID(draftNumber);
 				
 				Item item = new Item(new GetItemFileName(FileLayout.GetContentFileName),itemID,keyword,new NotifyUpdate(notifyUpdate));
 				lock(item)
@@ -117,17 +116,17 @@ namespace MagSiteLib
 			{
 
 				string[] filePathes = System.IO.Directory.GetFiles(System.IO.Path.GetDirectoryName(searchPath),System.IO.Path.GetFileName(searchPath));
-				System.Collections.ArrayList al = new System.Collections.ArrayList();
+				System.Collections.ArrayList itemIDs = new System.Collections.ArrayList();
 				foreach (string fullFilePath in filePathes)
 				{
 					string fileName = System.IO.Path.GetFileName(fullFilePath); //filename => id0.key.w.o.r.d
 					if (fileName.Length>=14)
 					{
 						string itemIDString = System.IO.Path.GetFileName(fullFilePath).Substring(0,14);
-						if (ItemID.IsValidIDFormat(itemIDString)) al.Add(new ItemID(itemIDString));
+						if (ItemID.IsValidIDFormat(itemIDString)) itemIDs.Add(new ItemID(itemIDString));
 					}
 				}
-				return (ItemID[])(al.ToArray(typeof(ItemID)));
+				return (ItemID[])(itemIDs.ToArray(typeof(ItemID)));
 			}
 		}
 
