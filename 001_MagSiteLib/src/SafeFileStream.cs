@@ -13,8 +13,7 @@ namespace MagSiteLib {
 			int errors = 0;
 			for (; ; ) {
 				try {
-					FileStream result = new FileStream(path, mode, access, share);
-					return result;
+					return new FileStream(path, mode, access, share);
 				} catch (FileNotFoundException) {
 					throw;
 				} catch (IOException) {
