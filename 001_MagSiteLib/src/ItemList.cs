@@ -312,11 +312,11 @@ namespace MagSiteLib
 						return ( Item )targetItem;
 				}
 
-				Item targetItem2 =
+				Item loadedItem =
 					new Item( getItemFileName, itemID,
 					          ( FullKeyword )keywordList[ itemID ], new NotifyUpdate( notifyUpdate ) );
-				fullList[ itemID ] = new WeakReference( targetItem2 );
-				return targetItem2;
+				fullList[ itemID ] = new WeakReference( loadedItem );
+				return loadedItem;
 			}
 		}
 
