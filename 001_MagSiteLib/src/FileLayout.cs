@@ -139,7 +139,7 @@ namespace MagSiteLib
         {
             // The data root starts at a fixed built-in path and keeps it unless customize.xml or
             // SetDataDirectory replaces it.
-            dataRootDirectory = @"c:\MagSiteData";
+            dataRootDirectory = Customize.DataRoot;
             documentRootDirectory = null;   // Webアプリである間はnullにしておく
             externalDocumentRootDirectory = null;   // Webアプリである間にNOTHROWで初期化されるべき
             // This field is only ever set from customize.xml or by SetDataDirectory, so without
