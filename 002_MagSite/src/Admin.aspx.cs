@@ -41,28 +41,28 @@ namespace MagSite {
 
             doc.B.WriteHxText(2, title);
 
-            using(NhTable a = doc.B.CreateTable()) {
-                using(NhTr a1 = a.CreateTr()) {
-                    using(NhThInline b = a1.CreateThInline()) {
-                        b.WriteText("日付");
+            using(NhTable table = doc.B.CreateTable()) {
+                using(NhTr tr = table.CreateTr()) {
+                    using(NhThInline th = tr.CreateThInline()) {
+                        th.WriteText("日付");
                     }
-                    using(NhThInline b = a1.CreateThInline()) {
-                        b.WriteText("タイトル");
+                    using(NhThInline th = tr.CreateThInline()) {
+                        th.WriteText("タイトル");
                     }
-                    using(NhThInline b = a1.CreateThInline()) {
-                        b.WriteText("編集");
+                    using(NhThInline th = tr.CreateThInline()) {
+                        th.WriteText("編集");
                     }
-                    using(NhThInline b = a1.CreateThInline()) {
-                        b.WriteText("トラックバック");
+                    using(NhThInline th = tr.CreateThInline()) {
+                        th.WriteText("トラックバック");
                     }
-                    using(NhThInline b = a1.CreateThInline()) {
-                        b.WriteText("削除");
+                    using(NhThInline th = tr.CreateThInline()) {
+                        th.WriteText("削除");
                     }
                 }
                 for(int i = list.Length - 1; i >= 0; --i) {
                     DateTime d = list[i].GetDateOnly();
                     Item item = GeneralContentsHandler.GetItem(list[i]);
-                    using(NhTr tr = a.CreateTr()) {
+                    using(NhTr tr = table.CreateTr()) {
                         using(NhTdInline td1 = tr.CreateTdInline()) {
                             if(list[i].IsDraftItemID()) {
                                 td1.WriteText(DraftManager.GetItemTimeStamp(list[i]).ToString("yyyy年MM月dd日"));
