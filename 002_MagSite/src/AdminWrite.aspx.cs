@@ -133,18 +133,18 @@ namespace MagSite {
 		}
 
 		private void setMessage(string partialTag, string message) {
-			StringBuilder af2 = new StringBuilder();
+			StringBuilder html = new StringBuilder();
 			StringReader reader = new StringReader(message);
 			while (true) {
 				string line = reader.ReadLine();
 				if (line == null) break;
-				af2.Append("<p");
-				af2.Append(partialTag);
-				af2.Append(">");
-				af2.Append(HttpUtility.HtmlEncode(line));
-				af2.Append("</p>\r\n");
+				html.Append("<p");
+				html.Append(partialTag);
+				html.Append(">");
+				html.Append(HttpUtility.HtmlEncode(line));
+				html.Append("</p>\r\n");
 			}
-			this.LabelPreview.Text = af2.ToString();
+			this.LabelPreview.Text = html.ToString();
 		}
 		private void setErrorMessage(string s) {
 			setMessage(" class=\"error\"", s);
@@ -678,10 +678,10 @@ namespace MagSite {
 			body.Append("Powered by MagSite1 Version 0.73 (Beta-Test)");
 			body.Append("\r\n");
 			
-			ArrayList al = new ArrayList();
-			al.Add(FileLayout.GetContentFileName(itemID, item.Keyword));
-			foreach (Item.AttachedFile af in item.AttachedFiles) al.Add(FileLayout.GetAttachedFileName(itemID, af.FileName));
-			MailSender.Send(def.AdminstratorMailAddress, def.AdminstratorMailAddress, "管理者向け、" + def.Title + "コンテンツ書き込みレポート", body.ToString(), def.SmtpServerHostName, (string[]) al.ToArray(typeof(string)));
+			ArrayList attachFileNames = new ArrayList();
+			attachFileNames.Add(FileLayout.GetContentFileName(itemID, item.Keyword));
+			foreach (Item.AttachedFile af in item.AttachedFiles) attachFileNames.Add(FileLayout.GetAttachedFileName(itemID, af.FileName));
+			MailSender.Send(def.AdminstratorMailAddress, def.AdminstratorMailAddress, "管理者向け、" + def.Title + "コンテンツ書き込みレポート", body.ToString(), def.SmtpServerHostName, (string[]) attachFileNames.ToArray(typeof(string)));
 		}
 
 		private void sendAutoReport(ItemID itemID) {
@@ -706,8 +706,8 @@ namespace MagSite {
 			string bodyText = item.GetDigestText();
 			body.Append("★本文の先頭:\r\n"                             );
 			for (int i = 0; i < bodyText.Length; i += 36) {
-				int b = Math.Min(i + 36, bodyText.Length);
-				body.Append(bodyText.Substring(i, b - i));
+				int end = Math.Min(i + 36, bodyText.Length);
+				body.Append(bodyText.Substring(i, end - i));
 				body.Append("\r\n");
 			}
 			body.Append("\r\n");
