@@ -22,11 +22,11 @@ namespace MagSite
 			
 			// looking for a corresponding attached file
 			Item.AttachedFile attachedFile = null;
-			foreach (Item.AttachedFile current1 in item.AttachedFiles)
+			foreach (Item.AttachedFile file in item.AttachedFiles)
 			{
-				if (current1.Number == number)
+				if (file.Number == number)
 				{
-					attachedFile = current1;
+					attachedFile = file;
 					break;
 				}
 			}
@@ -38,8 +38,7 @@ namespace MagSite
 			
 			SectionDefManager.GetSectionDef(item.Keyword);
 			
-			MyOutputDocument output = new MyOutputDocument(Response.Output, attachedFile.Name, item.Keyword);
-			using (output)
+			using (MyOutputDocument output = new MyOutputDocument(Response.Output, attachedFile.Name, item.Keyword))
 			{
 				output.B.WriteHxText( 1, attachedFile.Name );
 				using (NhP picture = output.B.CreateP())
