@@ -93,9 +93,7 @@ namespace MagSite {
 		}
 
 		private void showMesssageSub(FullKeyword keyword, String message) {
-			String[] messages;
-			messages = new String[]{message};
-			showMesssageSub(keyword, messages);
+			showMesssageSub(keyword, new String[]{message});
 		}
 
 		private void showMesssage(FullKeyword keyword){

@@ -42,7 +42,7 @@ namespace MagSite
 	
 		private NetDicUser2.ManagementDB createManagementDB(System.Configuration.AppSettingsReader conf)
 		{	
-			NetDicUser2.ManagementDB db = new NetDicUser2.ManagementDB(
+			return new NetDicUser2.ManagementDB(
 				(string) conf.GetValue("workstation id", typeof(string)),
 				(int) conf.GetValue("packet size", typeof(int)),
 				(string) conf.GetValue("user id", typeof(string)),
@@ -51,7 +51,6 @@ namespace MagSite
 				(string) conf.GetValue("initial catalog", typeof(string)),
 				(string) conf.GetValue("password", typeof(string))
 				);
-			return db;
 		}
 
 		private void ButtonOK_Click(object sender, System.EventArgs e)

@@ -25,8 +25,7 @@ namespace MagSite
 				return "unknown";
 			}
 			
-			string url = myUrl.Substring(0, slash) + "Content.modf?id=" + myUrl.Substring(slash + "tb.aspx/".Length);
-			return url;
+			return myUrl.Substring(0, slash) + "Content.modf?id=" + myUrl.Substring(slash + "tb.aspx/".Length);
 		}
 			
 		private void sendAdministrator(ItemID itemID, TrackBackRecord record)

@@ -81,8 +81,7 @@ namespace MagSite
 				return "unknown";
 			}
 			
-			string url = myUrl.Substring(0, slash) + "Content.modf?id=" + itemID.ID;
-			return url;
+			return myUrl.Substring(0, slash) + "Content.modf?id=" + itemID.ID;
 		}
 
 		private void sendAdministrator(ItemID itemID)
