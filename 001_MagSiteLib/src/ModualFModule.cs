@@ -26,7 +26,7 @@ namespace MagSiteLib
 		public static bool PageInfoHandler(XmlWriter writer,object paramList,string id)
 		{
 			FullKeyword	keyword=URIQueryParser.ParseKeyword((NameValueCollection)paramList,FullKeyword.NoKeyword);
-			Item item=(Item)ItemListManager.ContentList.GetItem(URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList));
+			Item item=ItemListManager.ContentList.GetItem(URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList));
 			if(keyword==FullKeyword.NoKeyword)
 			{
 				keyword=item.Keyword;
@@ -61,7 +61,7 @@ namespace MagSiteLib
 			if(itemID.IsNormalItemID())
 			{
 				DateTime today=System.DateTime.Today;
-				Item item=(Item)ItemListManager.ContentList.GetItem(itemID);
+				Item item=ItemListManager.ContentList.GetItem(itemID);
 				int totalAccessCount=ContentAccessRanking.GetTotalAccessRanking(item.Keyword).GetCount(item.ItemID);
 				int recentlyAccessCount=ContentAccessRanking.GetAccessRanking(item.Keyword,today).GetCount(item.ItemID);
 				writeItem(writer,elementLocalName,item,-1,totalAccessCount,recentlyAccessCount,item.Keyword);
@@ -326,7 +326,7 @@ namespace MagSiteLib
 		public static bool AboutKeywordContentHandler(XmlWriter writer,object paramList,string id)
 		{
 			ItemID	itemID=URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList);
-			Item	item=(Item)ItemListManager.ContentList.GetItem(itemID);
+			Item	item=ItemListManager.ContentList.GetItem(itemID);
 			if(item.ItemID.IsNoItem())
 			{
 				return true;
@@ -339,7 +339,7 @@ namespace MagSiteLib
 		{
 			DateTime	today=System.DateTime.Today;
 			ItemID	itemID=URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList);
-			Item	item=(Item)ItemListManager.ContentList.GetItem(itemID);
+			Item	item=ItemListManager.ContentList.GetItem(itemID);
 			if(((NameValueCollection)paramList)["mf_d"]==null
 				||
 				(int.Parse(((NameValueCollection)paramList)["mf_d"])==1)
@@ -514,7 +514,7 @@ namespace MagSiteLib
 				while(n>=0)
 				{
 					DateTime	date=itemIDs[n].GetDateTime();
-					Item	item=(Item)ItemListManager.ContentList.GetItem(itemIDs[n]);
+					Item	item=ItemListManager.ContentList.GetItem(itemIDs[n]);
 
 					if(date<twoDayBefore&&numOfReferUpperLimit<0)
 					{
@@ -557,7 +557,7 @@ namespace MagSiteLib
 				for(int i=0;i<pointTargets.Length;++i)
 				{
 					ItemID itemID=(ItemID)pointTargets[i].Target;
-					Item item=(Item)ItemListManager.ContentList.GetItem(itemID);
+					Item item=ItemListManager.ContentList.GetItem(itemID);
 					int	rate=pointTargets[i].Count;
 					writeItem(writer,item,i+1
 						,ContentAccessRanking.GetTotalAccessRanking(item.Keyword).GetCount(item.ItemID)
@@ -608,7 +608,7 @@ namespace MagSiteLib
 		public static bool SameCategoryContentsListHandler(XmlWriter writer,object paramList,string id)
 		{
 			ArrayList itemIDs=new ArrayList();
-			Item currentItem=(Item)ItemListManager.ContentList.GetItem(URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList));
+			Item currentItem=ItemListManager.ContentList.GetItem(URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList));
 			IList	categoryNames=currentItem.GetCategoryNames();
 
 			foreach(string catName in categoryNames)
@@ -646,7 +646,7 @@ namespace MagSiteLib
 				for(int i=0;i<itemIDs.Count;++i)
 				{
 					ItemID	itemID=new ItemID((string)itemIDs[i]);
-					Item item=(Item)ItemListManager.ContentList.GetItem(itemID);
+					Item item=ItemListManager.ContentList.GetItem(itemID);
 
 					if(item.ItemID.IsAboutKeywordItemID()	|| item.ItemID.IsCommonNoticeItemID())
 					{
@@ -793,7 +793,7 @@ namespace MagSiteLib
 				for(int i=itemIDs.Length-1;i>=0;--i)
 				{
 					itemIDs[i].GetDateOnly();
-					Item item=(Item)ItemListManager.ContentList.GetItem(itemIDs[i]);
+					Item item=ItemListManager.ContentList.GetItem(itemIDs[i]);
 					int totalAccessCount=ContentAccessRanking.GetTotalAccessRanking(keyword).GetCount(itemIDs[i]);
 					int recentlyAccessCount=ContentAccessRanking.GetAccessRanking(keyword,today).GetCount(itemIDs[i]);
 					writeItem(writer,item,-1,totalAccessCount,recentlyAccessCount,keyword);
@@ -957,7 +957,7 @@ namespace MagSiteLib
 		public static bool PeruListHandler(XmlWriter writer,object paramList,string id)
 		{
 			ItemID	itemID=URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList);
-			Item item=(Item)ItemListManager.ContentList.GetItem(itemID);
+			Item item=ItemListManager.ContentList.GetItem(itemID);
 			if(!item.IsDummyItem())
 			{
 				writer.WriteStartElement("peruList",ModualFNamespaceList.Interim);
@@ -970,9 +970,9 @@ namespace MagSiteLib
 		public static bool SidePeruListHandler(XmlWriter writer,object paramList,string id)
 		{
 			ItemID	currentItemID=URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList);
-			Item	currentItem=(Item)ItemListManager.ContentList.GetItem(currentItemID);
+			Item	currentItem=ItemListManager.ContentList.GetItem(currentItemID);
 			ItemID	commonNotifyItemID=ItemListManager.ContentList.GetCommonNotifyID(currentItem.Keyword);
-			Item	commonNotifyItem=(Item)ItemListManager.ContentList.GetItem(commonNotifyItemID);
+			Item	commonNotifyItem=ItemListManager.ContentList.GetItem(commonNotifyItemID);
 			if(!currentItem.IsDummyItem()||(!commonNotifyItem.IsDummyItem()))
 			{
 				writer.WriteStartElement("shortPeruList",ModualFNamespaceList.Interim);
@@ -993,7 +993,7 @@ namespace MagSiteLib
 		public static bool ContentNavigationHandler(XmlWriter writer,object paramList,string id)
 		{
 			ItemID	itemID=URIQueryParser.ParseID((NameValueCollection)paramList);
-			Item	item=(Item)ItemListManager.ContentList.GetItem(itemID);
+			Item	item=ItemListManager.ContentList.GetItem(itemID);
 			writer.WriteStartElement("contentNavigation",ModualFNamespaceList.Interim);
 			writeInterimKeyword(writer,item.Keyword,item.ItemID);
 			writer.WriteEndElement();
@@ -1002,7 +1002,7 @@ namespace MagSiteLib
 
 		public static bool TrackbackListHandler(XmlWriter writer,object paramList,string id)
 		{
-			Item	item=(Item)ItemListManager.ContentList.GetItem(URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList));
+			Item	item=ItemListManager.ContentList.GetItem(URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList));
 			if(item.IsDummyItem())
 			{
 				return true;
@@ -1032,7 +1032,7 @@ namespace MagSiteLib
 
 		public static bool TrackbackUriHandler(XmlWriter writer,object paramList,string id)
 		{
-			Item	item=(Item)ItemListManager.ContentList.GetItem(URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList));
+			Item	item=ItemListManager.ContentList.GetItem(URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList));
 
 			if(!item.IsDummyItem())
 			{
@@ -1053,7 +1053,7 @@ namespace MagSiteLib
 		public static bool AdsByGoogleHandler(XmlWriter writer,object paramList,string id)
 		{
 			ItemID		itemID=URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList);
-			Item		item=(Item)ItemListManager.ContentList.GetItem(itemID);
+			Item		item=ItemListManager.ContentList.GetItem(itemID);
 			FullKeyword	keyword=item.Keyword;
 
 			if(item.IsDummyItem())
@@ -1076,7 +1076,7 @@ namespace MagSiteLib
 		public static bool GoogleSearchHeaderHandler(XmlWriter writer,object paramList,string id)
 		{
 			ItemID	itemID=URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList);
-			Item item=(Item)ItemListManager.ContentList.GetItem(itemID);
+			Item item=ItemListManager.ContentList.GetItem(itemID);
 			FullKeyword	keyword=item.Keyword;
 
 			if(item.IsDummyItem())
@@ -1103,10 +1103,10 @@ namespace MagSiteLib
 		public static bool CommonNotifyHandler(XmlWriter writer,object paramList,string id)
 		{
 			ItemID	itemID=URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList);
-			Item item=(Item)ItemListManager.ContentList.GetItem(itemID);
+			Item item=ItemListManager.ContentList.GetItem(itemID);
 			FullKeyword keyword=item.Keyword;
 			ItemID	commonNotifyItemID=ItemListManager.ContentList.GetCommonNotifyID(keyword);
-			Item commonNotifyItem=(Item)ItemListManager.ContentList.GetItem(commonNotifyItemID);
+			Item commonNotifyItem=ItemListManager.ContentList.GetItem(commonNotifyItemID);
 
 			if(commonNotifyItem.ItemID.IsNoItem())
 			{
@@ -1119,7 +1119,7 @@ namespace MagSiteLib
 		public static bool GamerTagHandler(XmlWriter writer,object paramList,string id)
 		{
 			FullKeyword keyword=URIQueryParser.ParseKeyword((NameValueCollection)paramList,FullKeyword.NoKeyword);
-			Item item=(Item)ItemListManager.ContentList.GetItem(URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList));
+			Item item=ItemListManager.ContentList.GetItem(URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList));
 			if(keyword==FullKeyword.NoKeyword)
 			{
 				keyword=item.Keyword;
@@ -1143,7 +1143,7 @@ namespace MagSiteLib
 		{
 			ItemID	itemID=URIQueryParser.ParseIDIncludingAboutKeywordID((NameValueCollection)paramList);
 
-			Item item=(Item)ItemListManager.ContentList.GetItem(itemID);
+			Item item=ItemListManager.ContentList.GetItem(itemID);
 			SectionDef section=SectionDefManager.GetSectionDef(item.Keyword);
 
 			writer.WriteElementString("title",ModualFNamespaceList.Interim,"このコンテンツの著者にメッセージを送る");
