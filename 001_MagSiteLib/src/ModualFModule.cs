@@ -508,7 +508,7 @@ namespace MagSiteLib
 
 			writer.WriteStartElement("referList",ModualFNamespaceList.Interim);
 			try{
-				int	numOfReferUpperLimit=9;
+				int	numOfReferUpperLimit=newContentsItems;
 				int	n=itemIDs.Length-1;
 				DateTime	twoDayBefore=System.DateTime.Today.Subtract(TwoDaySpan);
 				while(n>=0)
