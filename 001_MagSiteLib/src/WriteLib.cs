@@ -18,8 +18,6 @@ namespace MagSiteLib
 		{
 			UriBuilder builder;
 			builder = new UriBuilder (requestUri);
-			String path;
-			path = builder.Path;
 			int lastSlash;
 			lastSlash = builder.Path.LastIndexOf ('/');
 			if (lastSlash < 0)
@@ -1030,9 +1028,7 @@ namespace MagSiteLib
 			if (forceToResendUrl != string.Empty) {
 				parameter.Add ("forceToResendUrl", forceToResendUrl);
 			}
-			string uri;
-			uri = WebProcedure.BuildWebProcedureURL (webProcitem, parameter);
-			return uri;
+			return WebProcedure.BuildWebProcedureURL (webProcitem, parameter);
 		}
 
 		public static string BuildUrlToSendingTrackBackProcedure (WebProcedureItem webProcitem, ItemID targetItemID)
