@@ -521,18 +521,18 @@ namespace MagSiteLib
 			builder.Append ("<p>");
 			int from;
 			from = 0;
-			int h;
+			int uriStart;
 			while (true)  {
-				h = src.IndexOf ("http://", from);
-				if (h < 0) {
+				uriStart = src.IndexOf ("http://", from);
+				if (uriStart < 0) {
 					builder.Append (NhUtil.QuoteText (src.Substring (from)));
 					break;
 				}
-				builder.Append (NhUtil.QuoteText (src.Substring (from, h - from)));
+				builder.Append (NhUtil.QuoteText (src.Substring (from, uriStart - from)));
 				int until;
-				until = seekURIEnd (src, h);
+				until = seekURIEnd (src, uriStart);
 				string uri;
-				uri = src.Substring (h, until - h);
+				uri = src.Substring (uriStart, until - uriStart);
 				builder.Append ("<a href='");
 				builder.Append (NhUtil.QuoteText (fixTilde (uri)));
 				builder.Append ("'>");
@@ -719,9 +719,9 @@ namespace MagSiteLib
 				using (NhTdBlock asinTd = asinTr.CreateTdBlock()) {
 					string productTitle;
 					productTitle = "商品名不詳";
-					XmlNodeList nl;
-					nl = asin.PeruDocument.SelectNodes ("//ProductName");
-					foreach (XmlNode node in nl) {
+					XmlNodeList productNameNodes;
+					productNameNodes = asin.PeruDocument.SelectNodes ("//ProductName");
+					foreach (XmlNode node in productNameNodes) {
 						using (NhHx nameHn1 = asinTd.CreateHx (2)) {
 							nameHn1.WriteClassAttr ("peruTitle");
 							nameHn1.WriteText (node.InnerText);
@@ -876,12 +876,12 @@ namespace MagSiteLib
 						ItemID itemID;
 						itemID = (ItemID)list[i];
 
-						FullKeyword parentKeyword;
-						parentKeyword = ItemListManager.ContentList.GetFullKeyword (itemID);
+						FullKeyword itemKeyword;
+						itemKeyword = ItemListManager.ContentList.GetFullKeyword (itemID);
 						string[] tempKeywords;
 						tempKeywords = new string[keyword.Keywords.Length + 1];
 						for (int j = 0; j < keyword.Keywords.Length + 1; ++j) {
-							tempKeywords[j] = parentKeyword.Keywords[j];
+							tempKeywords[j] = itemKeyword.Keywords[j];
 						}
 						FullKeyword tempKeyword;
 						tempKeyword = new FullKeyword (tempKeywords);
