@@ -257,15 +257,15 @@ namespace MagSiteLib
             }
 
             // テンポラリファイル
-            string tempPath = Path.ChangeExtension( fullpath, ".$$$" ); ;
+            string tempPath = Path.ChangeExtension( fullpath, ".$$$" );
             // Writing goes to a .$$$ file first, so an exception while writing leaves the current
             // file as it was.
-            using ( StreamWriter sr = File.CreateText( tempPath ) )
+            using ( StreamWriter writer = File.CreateText( tempPath ) )
             {
                 foreach ( PointTargetPair ppair in list )
                 {
-                    sr.WriteLine( ppair.Target.ToString() );
-                    sr.WriteLine( ppair.Count );
+                    writer.WriteLine( ppair.Target.ToString() );
+                    writer.WriteLine( ppair.Count );
                 }
             }
 
