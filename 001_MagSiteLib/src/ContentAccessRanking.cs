@@ -93,7 +93,7 @@ namespace MagSiteLib {
 
 				if(basename.StartsWith("total_")){
 					FullKeyword keyword = new FullKeyword(basename.Substring(6));
-					getIt(keyword).GetTotalAccessRanking();
+					getByKeyword(keyword).GetTotalAccessRanking();
 				}
 				else {
 					// A daily file name holds a 14-digit yyyyMMddHHmmss stamp, one separator
@@ -109,7 +109,7 @@ namespace MagSiteLib {
 										);
 						FullKeyword keyword 
 							= new FullKeyword(basename.Substring(15));
-						getIt(keyword).GetAccessRanking(timeStamp);
+						getByKeyword(keyword).GetAccessRanking(timeStamp);
 					}
 					catch(FormatException) {
 					}
@@ -128,7 +128,7 @@ namespace MagSiteLib {
 		/// Takes no lock itself; every caller already holds the lock on the ContentAccessRanking
 		/// type.
 		/// </summary>
-		static ContentAccessRankingByKeyword getIt(FullKeyword keyword) {
+		static ContentAccessRankingByKeyword getByKeyword(FullKeyword keyword) {
 			if(keywords == null){
 				initialize();
 			}
@@ -140,13 +140,13 @@ namespace MagSiteLib {
 
 		public static AccessRanking GetTotalAccessRanking(FullKeyword keyword) {
 			lock(typeof(ContentAccessRanking)){
-				return getIt(keyword).GetTotalAccessRanking();
+				return getByKeyword(keyword).GetTotalAccessRanking();
 			}
 		}
 
 		public static AccessRanking GetAccessRanking(FullKeyword keyword, DateTime day) {
 			lock(typeof(ContentAccessRanking)){
-				return getIt(keyword).GetAccessRanking(day);
+				return getByKeyword(keyword).GetAccessRanking(day);
 			}
 		}
 		
@@ -154,7 +154,7 @@ namespace MagSiteLib {
 			// Daily counts are made only for days strictly after optimizeLimit. The day is then
 			// cut to midnight to match the daily ranking keys.
 			bool countDay = ( DateTime.Compare(day, optimizeLimit) > 0 );
-			DateTime cTime = new DateTime(day.Year, day.Month, day.Day);
+			DateTime theDay = new DateTime(day.Year, day.Month, day.Day);
 			lock(typeof(ContentAccessRanking)){
 				if(keywords == null){
 					initialize();
@@ -166,16 +166,16 @@ namespace MagSiteLib {
         //最初に最長のキーワードを見付ける。フルパスから上位のほうに移動していく。
         //最初のフルパス以外は、全部「…以下」扱いにする。
 				do {
-					string[] kw = new string[i];
+					string[] subKeywords = new string[i];
 					for(int j=0; j < i; j++){
-						kw[j] = keyword.Keywords[j];
+						subKeywords[j] = keyword.Keywords[j];
 					}
-					FullKeyword tmpKeyword = new FullKeyword(kw);
+					FullKeyword prefixedKeyword = new FullKeyword(subKeywords);
 					if(countDay){
-						getIt(tmpKeyword).GetAccessRanking(cTime).CountUp(id);
+						getByKeyword(prefixedKeyword).GetAccessRanking(theDay).CountUp(id);
 					}
 					if(countTotal){
-						getIt(tmpKeyword).GetTotalAccessRanking().CountUp(id);
+						getByKeyword(prefixedKeyword).GetTotalAccessRanking().CountUp(id);
 					}
 					i--;
 				} while(i >= 0);
