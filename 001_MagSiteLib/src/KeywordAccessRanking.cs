@@ -42,8 +42,8 @@ namespace MagSiteLib
 
 		private static void initialize()
 		{
-			// The table is assigned before getIt is called below, so getIt sees it as non-null and
-			// does not re-enter initialize.
+			// The table is assigned before getByKeyword is called below, so getByKeyword sees it as
+			// non-null and does not re-enter initialize.
 			keywords = new Hashtable();
 			// キーワードアクセスランキングの一覧を取る
 			string[] files = Directory.GetFiles(Path.GetDirectoryName(FileLayout.GetKeywordAccessRankingWildCard()), Path.GetFileName(FileLayout.GetKeywordAccessRankingWildCard()));
@@ -55,7 +55,7 @@ namespace MagSiteLib
 				if (filename.StartsWith("total_"))	// これは、total用
 				{
 					FullKeyword keyword = new FullKeyword(filename.Substring(6));
-					getIt(keyword);
+					getByKeyword(keyword);
 				}
 				else
 				{
@@ -67,7 +67,7 @@ namespace MagSiteLib
 					{
 						DateTime dateTime = DateTime.ParseExact(stringDate, "yyyyMMddHHmmss", null);
 						FullKeyword keyword = new FullKeyword(filename.Substring(15));	// yyyyMMddHHmmss_
-						getIt(keyword).GetAccessRanking(dateTime);
+						getByKeyword(keyword).GetAccessRanking(dateTime);
 					}
 					catch (FormatException)
 					{
@@ -82,7 +82,7 @@ namespace MagSiteLib
 		/// Equals and GetHashCode decide which keywords share an entry. A missing entry is created
 		/// empty and kept.
 		/// </summary>
-		private static KeywordAccessRankingByKeyword getIt(FullKeyword keyword)
+		private static KeywordAccessRankingByKeyword getByKeyword(FullKeyword keyword)
 		{
 			if (keywords == null)
 			{
@@ -104,7 +104,7 @@ namespace MagSiteLib
 		{
 			lock (typeof(KeywordAccessRanking))
 			{
-				return getIt(keyword).GetTotalAccessRanking();
+				return getByKeyword(keyword).GetTotalAccessRanking();
 			}
 		}
 
@@ -115,7 +115,7 @@ namespace MagSiteLib
 		{
 			lock (typeof(KeywordAccessRanking))
 			{
-				return getIt(keyword).GetAccessRanking(day);
+				return getByKeyword(keyword).GetAccessRanking(day);
 			}
 		}
 
@@ -129,7 +129,7 @@ namespace MagSiteLib
 		{
 			// True only when day is strictly later than optimizeLimit. On or before the limit, the
 			// per-day ranking is left alone and only the total may be counted.
-			bool useFile = DateTime.Compare(day, optimizeLimit) > 0;
+			bool countDay = DateTime.Compare(day, optimizeLimit) > 0;
 			lock (typeof(KeywordAccessRanking))
 			{
 				// まず、その日付部分以外を削る
@@ -164,14 +164,14 @@ namespace MagSiteLib
 						FullKeyword endedKeyword = new FullKeyword(subSubKeywords);
 
 						// 最適化期限より後の日の場合のみ日毎のランキングへ
-						if (useFile)
+						if (countDay)
 						{
-							getIt(endedKeyword).GetAccessRanking(theDay).CountUp(prefixedKeyword);
+							getByKeyword(endedKeyword).GetAccessRanking(theDay).CountUp(prefixedKeyword);
 						}
 						// トータル行きをカウントする指定の場合はトータルの方へ
 						if (countTotal)
 						{
-							getIt(endedKeyword).GetTotalAccessRanking().CountUp(prefixedKeyword);
+							getByKeyword(endedKeyword).GetTotalAccessRanking().CountUp(prefixedKeyword);
 						}
 					}
 				}
@@ -228,7 +228,7 @@ namespace MagSiteLib
 					{
 						DateTime dateTime = DateTime.ParseExact(filename.Substring(0, "yyyyMMddHHmmss".Length), "yyyyMMddHHmmss", null);
 						// 日付を取り出し、ランキング取得
-						AccessRanking ranking = getIt(superKeyword).GetAccessRanking(dateTime);
+						AccessRanking ranking = getByKeyword(superKeyword).GetAccessRanking(dateTime);
 						// オブジェクトから無いことにして削除
 						ranking.RemoveTarget(rankingTargetKeyword);
 					}
@@ -239,7 +239,7 @@ namespace MagSiteLib
 				}
 			}
 			// トータルもついでに削る
-			getIt(superKeyword).GetTotalAccessRanking().RemoveTarget(rankingTargetKeyword);
+			getByKeyword(superKeyword).GetTotalAccessRanking().RemoveTarget(rankingTargetKeyword);
 		}
 
 		/// <summary>
@@ -261,7 +261,7 @@ namespace MagSiteLib
 					try
 					{
 						DateTime dateTime = DateTime.ParseExact(filename.Substring(0, "yyyyMMddHHmmss".Length), "yyyyMMddHHmmss", null);
-						KeywordAccessRanking.getIt(rankingTargetKeyword).GetAccessRanking(dateTime).Clear();
+						KeywordAccessRanking.getByKeyword(rankingTargetKeyword).GetAccessRanking(dateTime).Clear();
 					}
 					catch (FormatException)
 					{
@@ -270,7 +270,7 @@ namespace MagSiteLib
 				}
 			}
 			// トータルを削る
-			KeywordAccessRanking.getIt(rankingTargetKeyword).GetTotalAccessRanking().Clear();
+			KeywordAccessRanking.getByKeyword(rankingTargetKeyword).GetTotalAccessRanking().Clear();
 		}
 
 		/// <summary>
