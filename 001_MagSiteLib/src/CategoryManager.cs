@@ -40,9 +40,9 @@ namespace MagSiteLib {
 			lock(this){
 				WeakReference weakReference = (WeakReference)cache[categoryName];
 				if(weakReference != null){
-					Category cache = (Category)weakReference.Target;
-					if(cache != null){
-						return cache;
+					Category cached = (Category)weakReference.Target;
+					if(cached != null){
+						return cached;
 					}
 				}
 
