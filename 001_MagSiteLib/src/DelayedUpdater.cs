@@ -216,10 +216,10 @@ namespace MagSiteLib
                 string timeString = stem.Substring(0, myDateTimeFormatString.Length);
 				try
 				{
-                    DateTime dummy = DateTime.ParseExact(timeString, myDateTimeFormatString, null);
+                    DateTime stampedTime = DateTime.ParseExact(timeString, myDateTimeFormatString, null);
 					// A file is old when its stamped time is at or before three days ago. Cleaning
 					// at noon removes files stamped noon three days earlier or before.
-					if ( DateTime.Compare( dummy, threshold ) <= 0 )
+					if ( DateTime.Compare( stampedTime, threshold ) <= 0 )
 					{
                         // ちょっと古いファイルである
                         try
@@ -465,13 +465,13 @@ namespace MagSiteLib
                 text.Append("遅延書き込み本体キュー(wishTable)の項目数:");
                 text.Append(wishTable.Count.ToString());
                 text.Append("\r\n");
-                int wt, cpt;
-                ThreadPool.GetAvailableThreads(out wt, out cpt);
+                int workerThreads, completionPortThreads;
+                ThreadPool.GetAvailableThreads(out workerThreads, out completionPortThreads);
                 text.Append("使用できるワーカー スレッドの数:");
-                text.Append(wt.ToString());
+                text.Append(workerThreads.ToString());
                 text.Append("\r\n");
                 text.Append("使用できる非同期 I/O スレッドの数:");
-                text.Append(cpt.ToString());
+                text.Append(completionPortThreads.ToString());
                 text.Append("\r\n");
                 // Moving lastCheckedTime to now before mailing stops further requests from sending
                 // the same report until another minute passes without a tick.
