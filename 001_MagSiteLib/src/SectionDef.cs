@@ -223,7 +223,7 @@ namespace MagSiteLib
 				if (def.SmtpServerHostName.Length==0)
 				{
 					if (keyword.IsNoKeyword()) return "";
-					return SectionDefManager.GetSectionDef(keyword.GetParentKeyword()).SmtpServerHostName;; 
+					return SectionDefManager.GetSectionDef(keyword.GetParentKeyword()).SmtpServerHostName;
 				}
 				return def.SmtpServerHostName;
 			} 
@@ -243,7 +243,7 @@ namespace MagSiteLib
 				if (def.PeruAssociateID.Length==0)
 				{
 					if (keyword.IsNoKeyword()) return "";
-					return SectionDefManager.GetSectionDef(keyword.GetParentKeyword()).PeruAssociateID;; 
+					return SectionDefManager.GetSectionDef(keyword.GetParentKeyword()).PeruAssociateID;
 				}
 				return def.PeruAssociateID;
 			}
@@ -255,7 +255,7 @@ namespace MagSiteLib
 				if (def.GoogleAdSenseID.Length==0)
 				{
 					if (keyword.IsNoKeyword()) return "";
-					return SectionDefManager.GetSectionDef(keyword.GetParentKeyword()).GoogleAdSenseID;; 
+					return SectionDefManager.GetSectionDef(keyword.GetParentKeyword()).GoogleAdSenseID;
 				}
 				return def.GoogleAdSenseID;
 			}
@@ -488,8 +488,8 @@ namespace MagSiteLib
 			{
 				string keywordString = System.IO.Path.GetFileNameWithoutExtension(fullFilePath);
 				FullKeyword keyword = new FullKeyword(keywordString);
-				SectionDef tmpEl = AddKeyword(keyword);
-				ShortKeywordFinder.Append(tmpEl.ShortKeyword,keyword);
+				SectionDef sectionDef = AddKeyword(keyword);
+				ShortKeywordFinder.Append(sectionDef.ShortKeyword,keyword);
 			}
 		}
 
@@ -502,8 +502,8 @@ namespace MagSiteLib
 				addSectionDefsFromFiles();
 				if (table[FullKeyword.RootKeyword]==null) 
 				{
-					SectionDef tmpEl = AddKeyword(FullKeyword.RootKeyword);
-					tmpEl.Update();
+					SectionDef sectionDef = AddKeyword(FullKeyword.RootKeyword);
+					sectionDef.Update();
 				}
 			}
 		}
