@@ -76,11 +76,11 @@ namespace MagSiteLib {
 		}
 		public static TrackBackRecord[] GetRecords(ItemID itemID) {
 			lock (typeof(TrackBackRecordManager)) {
-				ArrayList arrayList = getRecords(itemID);
-				if (arrayList == null) {
+				ArrayList records = getRecords(itemID);
+				if (records == null) {
 					return new TrackBackRecord[0];
 				}
-				return (TrackBackRecord[])arrayList.ToArray(typeof(TrackBackRecord));
+				return (TrackBackRecord[])records.ToArray(typeof(TrackBackRecord));
 			}
 		}
 		public static void AddRecord(ItemID itemID, TrackBackRecord record) {
