@@ -8,11 +8,11 @@ namespace MagSiteLib {
             MagTokenizer tokenizer= new MagTokenizer(src);
             MagParser parser=
                 new MagParser(tokenizer);
-            MagXHTMLGenerator xhtmlG= new MagXHTMLGenerator(parser.MagTree,
+            MagXHTMLGenerator generator= new MagXHTMLGenerator(parser.MagTree,
                 attahedFileInfomations,modulafMode,preview);
-            this.RenderedBody = xhtmlG.XhtmlFragmentString;
-            this.EncountedError=xhtmlG.EncountedError;
-            this.Categories=xhtmlG.Categories;
+            this.RenderedBody = generator.XhtmlFragmentString;
+            this.EncountedError=generator.EncountedError;
+            this.Categories=generator.Categories;
         }
         public void Compile(string src,MagAttachedFileInformations attahedFileInfomations,bool modulafMode){
             this.Compile(src,attahedFileInfomations,modulafMode,false);
