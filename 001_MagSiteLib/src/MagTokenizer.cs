@@ -1,8 +1,8 @@
 /*
- * Splits markup source into tokens one call at a time, keeping its read position in p. Each call
+ * Splits markup source into tokens one call at a time, keeping its read position. Each call
  * tries, in order: the three-character escapes, the comma escape, the $$! end marker, a $$ markup
- * start, a line break, and plain text. It then advances p past whatever it matched. Once the
- * source is used up, every call returns EOF.
+ * start, a line break, and plain text. It then advances position past whatever it matched. Once
+ * the source is used up, every call returns EOF.
  */
 using System;
 
@@ -67,17 +67,17 @@ namespace MagSiteLib
 			return '\0';
 		}
 
-		private int p;
+		private int position;
 		public MagToken GetNextToken()
 		{
 			MagToken retVal;
 
-			if (p >= src.Length)
+			if (position >= src.Length)
 			{
 				return new MagToken(EMagTokenType.EOF);
 			}
 
-			string rest = src.Substring(p);
+			string rest = src.Substring(position);
 			int shiftPos = rest.Length;
 
 			// The escapes are checked before the bare $$ test. Otherwise "$$$x" would be read as a
@@ -159,7 +159,7 @@ namespace MagSiteLib
 				{	
 					// Text stops at a line break or $$, so a single $ stays in the text. Earlier
 					// branches already took any rest starting with $$, CR or LF, so text is at
-					// least one character long and p always advances.
+					// least one character long and position always advances.
 					if (i >= rest.Length || 
 						rest[i] == '\r' || rest[i] == '\n' || 
 						rest.Substring(i).StartsWith(dollerDoller))	// markupがある
@@ -174,13 +174,13 @@ namespace MagSiteLib
 				shiftPos = i;
 				retVal = new MagToken(EMagTokenType.Text, rest.Substring(0, shiftPos));
 			}
-			p += shiftPos;
+			position += shiftPos;
 			return retVal;
 		}
 
 		public MagTokenizer(string src)
 		{
-			p = 0;
+			position = 0;
 			this.src = src;
 		}
 	}
