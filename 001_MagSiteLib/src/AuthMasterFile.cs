@@ -142,7 +142,7 @@ namespace MagSiteLib
 				{
 					if ( id == null )
 					{
-						id = "Administrator"; // 初期値
+						id = AuthorizationIDs.DefaultMasterID; // 初期値
 						load();
 					}
 					return id;

@@ -97,14 +97,14 @@ namespace MagSiteLib
 			// Sign-out comes before the throw, so the refused user loses the forms sign-in as well
 			// as the request.
 			Authorization.signOut();
-			throw new NotPermittedException( "認証されたIDでアクセスが許可されないページ、情報、機能がリクエストされました。" );
+			throw new NotPermittedException( Messages.NotPermittedExceptionMessage );
 		}
 
 		public static void ConfirmMasterAccessPermission( string requestedID )
 		{
 			if ( HasMasterAccessPermission( requestedID ) ) return;
 			Authorization.signOut();
-			throw new NotPermittedException( "認証されたIDでアクセスが許可されないページ、情報、機能がリクエストされました。マスター権限が必用です。" );
+			throw new NotPermittedException( Messages.NotPermittedMasterExceptionMessage );
 		}
 	}
 }

@@ -29,7 +29,7 @@ namespace MagSiteLib {
 		XmlDocument resultDocument = null;
 		public TrackBackTransmitter(string entryUrl, string trackBackUrl, string entryTitle, string excerpt, string siteName) {
 			WebClient wc = new WebClient();
-			wc.Headers.Add("user-agent", "MagSite1 Version 0.73 (Beta-Test)");
+			wc.Headers.Add("user-agent", Version.FullName);
 			wc.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
 			StringBuilder queryBuffer = new StringBuilder();
 			queryBuffer.Append("title=");
