@@ -675,7 +675,7 @@ namespace MagSite {
 			body.Append("\r\n");
 			body.Append("完全な内容は添付ファイルの通りです。\r\n");
 			body.Append("\r\n");
-			body.Append("Powered by MagSite1 Version 0.73 (Beta-Test)");
+			body.Append(MagSiteLib.Version.PoweredByFullName);
 			body.Append("\r\n");
 			
 			ArrayList attachFileNames = new ArrayList();
@@ -714,7 +714,7 @@ namespace MagSite {
 			body.Append("★URL: \r\n");
 			body.Append(newItemUri);								body.Append("\r\n\r\n");
 			body.Append("-- \r\n");
-			body.Append("Powered by MagSite1 Version 0.73 (Beta-Test)");
+			body.Append(MagSiteLib.Version.PoweredByFullName);
 			body.Append("\r\n");
 
 			MailSender.Send(def.AutoReportMailAddress, def.AdminstratorMailAddress, "自動通知『" + this.TextBoxTitle.Text + "』", body.ToString(), def.SmtpServerHostName, new string[0]);

@@ -78,7 +78,7 @@ namespace MagSite
 			}
 			
 			message.Append( "\r\n" );
-			message.Append( "Powered by MagSite1 Version 0.73 (Beta-Test)" );
+			message.Append( MagSiteLib.Version.PoweredByFullName );
 			message.Append( "\r\n" );
 				
 			// 送信
@@ -146,7 +146,7 @@ namespace MagSite
 			}
 
 			WebClient client = new WebClient();
-			client.Headers.Add("user-agent","MagSite1 Version 0.73 (Beta-Test)");
+			client.Headers.Add("user-agent",MagSiteLib.Version.FullName);
 
             try
             {
